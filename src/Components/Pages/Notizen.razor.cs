@@ -20,7 +20,6 @@ using CyvaTra.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Microsoft.Maui.Graphics;
 using Microsoft.Extensions.Primitives;
 using Microsoft.Maui.Storage;
 using Microsoft.Maui.Networking;

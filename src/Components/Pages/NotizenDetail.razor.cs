@@ -11,7 +11,6 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Net.Http.Headers;
 using Microsoft.Maui.Storage;
-using CyvaTra.Data;
 namespace CyvaTra.Components.Pages
 {
     /// <summary>

@@ -9,10 +9,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.CSharp.RuntimeBinder;
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
-using Microsoft.Maui.ApplicationModel;
 using System.Text.Json;
 
 namespace CyvaTra.Components.Pages
