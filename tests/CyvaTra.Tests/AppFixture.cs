@@ -11,23 +11,48 @@ using Microsoft.Maui.Storage;
 namespace CyvaTra.Tests;
 
 /// <summary>
-/// The app as Program wires it, with its SQLite file in a temporary folder.
+/// The notes server stand-in on a free port of this machine.
 /// </summary>
-public sealed class AppFactory : WebApplicationFactory<Program>
+public sealed class NotesServer : WebApplicationFactory<NotesApi.Program>
+{
+    public NotesServer()
+    {
+        UseKestrel(0);
+        StartServer();
+    }
+}
+
+/// <summary>
+/// The app as Program wires it, with its SQLite file in a temporary folder, talking to the given
+/// notes server.
+/// </summary>
+public sealed class AppFactory(Uri apiBaseAddress) : WebApplicationFactory<Program>
 {
     public string DatabasePath { get; } = Path.Combine(Path.GetTempPath(), $"cyvatra-{Guid.NewGuid():N}.db3");
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseSetting("DatabasePath", DatabasePath);
+        builder.UseSetting("ApiBaseAddress", apiBaseAddress.ToString());
     }
 }
 
 public sealed class AppFixture : IDisposable
 {
-    public AppFactory App { get; } = new();
+    public AppFixture()
+    {
+        App = new AppFactory(Server.ClientOptions.BaseAddress);
+    }
 
-    public void Dispose() => App.Dispose();
+    public NotesServer Server { get; } = new();
+
+    public AppFactory App { get; }
+
+    public void Dispose()
+    {
+        App.Dispose();
+        Server.Dispose();
+    }
 }
 
 [CollectionDefinition("app")]
@@ -46,7 +71,10 @@ public abstract class PageTest : BunitContext
     {
         Fixture = fixture;
         Preferences.Clear();
-        Services.AddFallbackServiceProvider(fixture.App.Services.CreateScope().ServiceProvider);
+        var app = fixture.App.Services.CreateScope().ServiceProvider;
+        Services.AddFallbackServiceProvider(app);
+        // bUnit registers a placeholder HttpClient, which would hide the one Program registers.
+        Services.AddSingleton(app.GetRequiredService<HttpClient>());
         JSInterop.Mode = JSRuntimeMode.Loose;
         Database.DeleteAllNotesAsync().Wait();
         Database.ShortDeleteAllNotesAsync().Wait();

@@ -87,7 +87,7 @@ public class StartTests : PageTest
         Preferences.Set("ab", stay);
         Preferences.Set("id", 9);
 
-        using var restarted = new AppFactory();
+        using var restarted = new AppFactory(Fixture.Server.ClientOptions.BaseAddress);
         _ = restarted.Services;
 
         Assert.Equal(idAfterStart, Preferences.Get("id", -1));

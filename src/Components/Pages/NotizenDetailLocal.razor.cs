@@ -286,12 +286,12 @@ namespace CyvaTra.Components.Pages
         {
             // The user id comes from Preferences and defaults to 0 when no "id" key is stored.
             int idUser = Preferences.Get("id", 0);
-            object newNote = new { Title = note.Title, Notiz = note.Notiz, Color = note.Color, Topic = note.Topic, IdUser = idUser };
+            object newNote = new { Title = note.Title, Notiz = note.Notiz, Farbe = note.Color, Thema = note.Topic, id = idUser };
             // Date is only included when present, and such notes are posted to the separate
             // withDate endpoint.
             if (note.Date != null)
             {
-                newNote = new { Title = note.Title, Notiz = note.Notiz, Color = note.Color, Topic = note.Topic, IdUser = idUser, Date = note.Date };
+                newNote = new { Title = note.Title, Notiz = note.Notiz, Farbe = note.Color, Thema = note.Topic, id = idUser, Datum = note.Date };
             }
 
             try
