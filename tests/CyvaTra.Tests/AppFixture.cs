@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Bunit;
 using CyvaTra.Services;
 using Microsoft.AspNetCore.Hosting;
@@ -85,4 +86,18 @@ public abstract class PageTest : BunitContext
     protected DatabaseService Database => Fixture.App.Services.GetRequiredService<DatabaseService>();
 
     protected BunitNavigationManager Navigation => Services.GetRequiredService<BunitNavigationManager>();
+
+    /// <summary>
+    /// Sends a key press as js/app.js does: to the reference most recently given to
+    /// keyListener.initialize, with the same JSON body.
+    /// </summary>
+    protected Task PressKey(string key, bool ctrl = true)
+    {
+        var reference = JSInterop.Invocations["keyListener.initialize"].Last().Arguments[0]!;
+        var handler = reference.GetType().GetProperty("Value")!.GetValue(reference)!;
+        var onKeyPressed = handler.GetType().GetMethod("OnKeyPressed")!;
+        var args = JsonSerializer.Deserialize(JsonSerializer.Serialize(new { ctrl, shift = false, alt = false, key }),
+            onKeyPressed.GetParameters()[0].ParameterType, JsonSerializerOptions.Web);
+        return Renderer.Dispatcher.InvokeAsync(() => onKeyPressed.Invoke(handler, [args]));
+    }
 }

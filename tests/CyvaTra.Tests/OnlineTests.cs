@@ -243,7 +243,7 @@ public class OnlineTests : PageTest
         await Database.SaveNoteAsync(local);
 
         var detail = Render<NotizenDetailLocal>(p => p.Add(d => d.Id, local.Id));
-        detail.WaitForElement("span.upload");
+        detail.WaitForAssertion(() => Assert.Equal("Hochladen", detail.Find("h1").TextContent));
         await detail.Find("span.upload").ClickAsync(new());
 
         var online = Assert.Single(await OnlineNotes(id));
@@ -290,9 +290,9 @@ public class OnlineTests : PageTest
         var note = await AddOnlineNote(id, "Feier", "Termin", day.ToString("s"));
 
         var calendar = Render<Kalender>();
-        calendar.WaitForAssertion(() => Assert.Contains("notesOnThisDay", calendar.Markup));
+        calendar.WaitForAssertion(() => Assert.NotEmpty(JSInterop.Invocations["registerResizeCallback"]));
         calendar.FindAll("div.calendar-day").Single(d => d.TextContent == "15" && !d.ClassList.Contains("other-month")).Click();
 
-        Assert.Single(calendar.FindAll($"a[href='/notizen/{note}']"));
+        calendar.WaitForAssertion(() => Assert.Single(calendar.FindAll($"a[href='/notizen/{note}']")));
     }
 }

@@ -16,16 +16,17 @@ public class StartTests : PageTest
     }
 
     [Fact]
-    public async Task HostPageLoadsTheBlazorScript()
+    public async Task HostPageServesItsScriptsStylesAndImages()
     {
         var client = Fixture.App.CreateClient();
 
         var page = await client.GetStringAsync("/");
-        var script = await client.GetAsync("/_framework/blazor.web.js");
-
-        Assert.Contains("_framework/blazor.web.js", page);
-        Assert.Contains("js/app.js", page);
-        Assert.True(script.IsSuccessStatusCode);
+        foreach (var asset in new[] { "_framework/blazor.web.js", "js/app.js", "css/app.css" })
+        {
+            Assert.Contains($"\"{asset}\"", page);
+            Assert.True((await client.GetAsync("/" + asset)).IsSuccessStatusCode, asset);
+        }
+        Assert.True((await client.GetAsync("/images/jappslogo.svg")).IsSuccessStatusCode);
     }
 
     [Fact]

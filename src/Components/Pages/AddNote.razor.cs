@@ -353,10 +353,10 @@ namespace CyvaTra.Components.Pages
             Preferences.Set("AddNote-ShowDate", null);
             Preferences.Set("AddNote-OnlineLocal", null);
             // OnInitialized only re-validates Title and Notiz as they are in memory; the fields
-            // are not reloaded from the cleared keys. The refresh that follows rebuilds the page
-            // from those defaults.
+            // are not reloaded from the cleared keys. The reload that follows builds the page
+            // again from those defaults.
             OnInitialized();
-            Navigation.Refresh(false);
+            Navigation.Refresh(true);
         }
 
         private void CheckTitle(ChangeEventArgs e)

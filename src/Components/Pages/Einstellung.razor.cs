@@ -15,7 +15,7 @@ using Microsoft.Maui.Storage;
 namespace CyvaTra.Components.Pages
 {
     [Route("/settings")]
-    public class Einstellungen : ComponentBase
+    public class Einstellungen : ComponentBase, IDisposable
     {
         [Inject]
         private NavigationManager Navigation { get; set; }

@@ -368,7 +368,7 @@ public class Home: ComponentBase, IDisposable
     private string hk_5 = Preferences.Get("hk_5", "Ctrl + 5");
     private string hk_6 = Preferences.Get("hk_6", "Ctrl + 6");
     private string hk_7 = Preferences.Get("hk_7", "Ctrl + 7");
-    private string sh_s = Preferences.Get("sh_s", "Ctrl + m");
+    private string sh_s = Preferences.Get("sh_s", "Ctrl + x");
 
     public void Dispose()
     {

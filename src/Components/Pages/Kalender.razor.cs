@@ -372,9 +372,9 @@ namespace CyvaTra.Components.Pages
 				// [JSInvokable] UpdateWindowWidth(int) below. The reference created here is never
 				// disposed in the shown code.
 				await JSRuntime.InvokeVoidAsync("registerResizeCallback", DotNetObjectReference.Create(this));
-				// This calls the public int overload with the current field value, not the private
-				// overload that queries getWindowWidth.
-				await UpdateWindowWidth(windowWidth);
+				// Asks getWindowWidth for the current width, so a wide window starts with the long
+				// label.
+				await UpdateWindowWidth();
 				
 			
 		}

@@ -1,0 +1,21 @@
+// Browser side of the pages' JS interop: the hotkey listener (Home, Einstellungen) and the
+// window width (Kalender).
+window.keyListener = {
+    dotNetRef: null,
+    // One keydown listener for the document; each call only swaps the reference it reports to.
+    initialize: function (dotNetRef) {
+        if (this.dotNetRef === null) {
+            document.addEventListener("keydown", e => this.dotNetRef.invokeMethodAsync("OnKeyPressed",
+                { ctrl: e.ctrlKey, shift: e.shiftKey, alt: e.altKey, key: e.key }));
+        }
+        this.dotNetRef = dotNetRef;
+    }
+};
+
+window.registerResizeCallback = function (dotNetRef) {
+    window.addEventListener("resize", () => dotNetRef.invokeMethodAsync("UpdateWindowWidth", window.innerWidth));
+};
+
+window.getWindowWidth = function () {
+    return window.innerWidth;
+};
