@@ -6,10 +6,7 @@ namespace Microsoft.Maui.Networking;
 
 public enum NetworkAccess
 {
-    Unknown,
     None,
-    Local,
-    ConstrainedInternet,
     Internet
 }
 

@@ -36,6 +36,12 @@ public sealed class AppFactory(Uri apiBaseAddress) : WebApplicationFactory<Progr
         builder.UseSetting("DatabasePath", DatabasePath);
         builder.UseSetting("ApiBaseAddress", apiBaseAddress.ToString());
     }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        File.Delete(DatabasePath);
+    }
 }
 
 public sealed class AppFixture : IDisposable

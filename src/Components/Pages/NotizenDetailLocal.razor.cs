@@ -297,8 +297,8 @@ namespace CyvaTra.Components.Pages
             try
             {
                 var request = new HttpRequestMessage(HttpMethod.Post, "api/ZalmeVel/CyvaTra/addNote");
-                // The body is plain JSON from System.Text.Json, so property names keep their
-                // PascalCase.
+                // The body is plain JSON from System.Text.Json, so property names keep the case
+                // written above.
                 request.Content = (System.Net.Http.HttpContent)new StringContent(JsonSerializer.Serialize(newNote));
 
                 if (note.Date != null)
