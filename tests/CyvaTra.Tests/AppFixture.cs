@@ -77,6 +77,8 @@ public abstract class PageTest : BunitContext
     protected PageTest(AppFixture fixture)
     {
         Fixture = fixture;
+        // Pages wait on the notes server and SQLite; a cold first request can take over a second.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         Preferences.Clear();
         var app = fixture.App.Services.CreateScope().ServiceProvider;
         Services.AddFallbackServiceProvider(app);

@@ -67,7 +67,7 @@ public class BrowserSideTests : PageTest
         await PressKey("x");
         layout.WaitForAssertion(() => Assert.Contains("Kurznotiz:", layout.Markup));
         layout.Find("input[maxlength='100']").Input("Milch");
-        Assert.Contains("5 / 100", layout.Markup);
+        layout.WaitForAssertion(() => Assert.Contains("5 / 100", layout.Markup));
         await layout.Find("form button.btn1").ClickAsync(new());
 
         var shortNote = Assert.Single(await Database.ShortGetNotesAsync());

@@ -63,6 +63,7 @@ public class OnlineTests : PageTest
         form.Find("input[type=email]").Input(name + "@example.org");
         form.FindAll("input[type=password]")[0].Input(Password);
         form.FindAll("input[type=password]")[1].Input(Password);
+        form.WaitForAssertion(() => Assert.Equal(Password, form.FindAll("input[type=password]")[1].GetAttribute("value")));
 
         var reopened = Render<SignUp>();
         reopened.WaitForAssertion(() => Assert.Equal(Password, reopened.FindAll("input[type=password]")[1].GetAttribute("value")));
@@ -180,7 +181,7 @@ public class OnlineTests : PageTest
         list.WaitForAssertion(() => Assert.All(links, l => Assert.Single(list.FindAll($"a[href='{l}']"))));
         list.Find("select").Input("Wichtig");
 
-        Assert.Equal(new[] { links[0], links[2] }, list.FindAll("a.relative").Select(a => a.GetAttribute("href")));
+        list.WaitForAssertion(() => Assert.Equal(new[] { links[0], links[2] }, list.FindAll("a.relative").Select(a => a.GetAttribute("href"))));
     }
 
     [Fact]
