@@ -17,6 +17,8 @@ public class Program
 
         app.MapPost("api/auth/SignUp", (SignUpRequest request) =>
         {
+            if (request.PasswordInput != request.PasswordRepeatInput)
+                return Results.BadRequest(new { message = "Die Passwörter stimmen nicht überein" });
             var user = store.AddUser(request.UsernameInput, request.EmailInput, request.PasswordInput);
             return user == null
                 ? Results.Conflict(new { message = "Username ist bereits vergeben" })

@@ -82,6 +82,7 @@ public class BrowserSideTests : PageTest
     public void SettingsSwitchesAndTopicAreStored()
     {
         var settings = Render<Einstellungen>();
+        Assert.True(settings.FindAll("input[type=checkbox]")[2].HasAttribute("checked"));
         for (var i = 0; i < 3; i++)
         {
             settings.FindAll("input[type=checkbox]")[i].Change(true);

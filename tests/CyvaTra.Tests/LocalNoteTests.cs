@@ -47,6 +47,8 @@ public class LocalNoteTests : PageTest
 
         var saved = Assert.Single(await Database.GetNotesAsync());
         Assert.Equal(new DateTime(2026, 12, 24), saved.DateTime);
+        var list = Render<Notizen>();
+        list.WaitForAssertion(() => Assert.Contains(new DateTime(2026, 12, 24).ToString("d"), list.Find("a[href='/notizen/local/" + saved.Id + "']").TextContent));
     }
 
     [Fact]
@@ -92,8 +94,8 @@ public class LocalNoteTests : PageTest
         await edit.Find("button.btn1").ClickAsync(new());
 
         var saved = await Database.GetNoteAsync(note.Id);
-        Assert.Equal(("Wocheneinkauf", "Brot", "#123456", "Termin", new DateTime(2026, 12, 31)),
-            (saved.Title, saved.Notiz, saved.Color, saved.Topic, saved.DateTime));
+        Assert.Equal(("Wocheneinkauf", "Brot", "#123456", "Termin", new DateTime(2026, 12, 31), "2026-12-31T00:00:00"),
+            (saved.Title, saved.Notiz, saved.Color, saved.Topic, saved.DateTime, saved.Date));
     }
 
     [Fact]

@@ -80,7 +80,7 @@ public class OnlineTests : PageTest
     }
 
     [Fact]
-    public void SignUpChecksEmailPasswordAndRepeat()
+    public async Task SignUpChecksEmailPasswordAndRepeat()
     {
         var form = Render<SignUp>();
 
@@ -94,6 +94,9 @@ public class OnlineTests : PageTest
         form.WaitForAssertion(() => Assert.Contains("Passwort muss: min 12 Zeichen", form.Markup));
         form.FindAll("input[type=password]")[1].Input("anders");
         form.WaitForAssertion(() => Assert.Contains("Passwort müssen übereinstimmen", form.Markup));
+        form.Find("input").Input(NewName());
+        await form.Find("button.btn1").ClickAsync(new());
+        Assert.DoesNotContain("/login", Navigation.Uri);
     }
 
     [Fact]

@@ -605,8 +605,8 @@ namespace CyvaTra.Components.Pages
 
         private async Task FetchNotesWithDateLocal()
         {
-            // Same fields as FetchNotesLocal plus DateTime. Without it the note has no calendar
-            // date, and that is the only difference between the two local paths.
+            // Same fields as FetchNotesLocal plus DateTime and Date. Without them the note has no
+            // calendar date, and that is the only difference between the two local paths.
             var n = new Note
             {
                 Title = Title,
@@ -614,6 +614,7 @@ namespace CyvaTra.Components.Pages
                 Color = Farbe,
                 Topic = Thema,
                 DateTime = Datum,
+                Date = Datum.ToString("s"),
                 CreatedAt = DateTime.Now
             };
 

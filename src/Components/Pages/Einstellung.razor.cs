@@ -50,7 +50,7 @@ namespace CyvaTra.Components.Pages
         }
         private bool CheckShortNotesHome
         {
-            get => Preferences.Get("KurzNotiz-Home", false);
+            get => Preferences.Get("KurzNotiz-Home", true);
             set => Preferences.Set("KurzNotiz-Home", value);
         }
 

@@ -127,6 +127,7 @@ namespace CyvaTra.Components.Pages
 				builder.AddMarkupContent(53, "\r\n                ");
 				builder.OpenElement(54, "button");
 				builder.AddAttribute(55, "class", "btn1 mt-4");
+				builder.AddAttribute(55, "type", "button");
 				builder.AddAttribute(56, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddShortNote));
 				builder.AddMarkupContent(57, "Kurz Notiz hinzufügen");
 				builder.CloseElement();

@@ -423,6 +423,7 @@ namespace CyvaTra.Components.Pages
                 Color = note.Color,
                 Topic = note.Topic,
                 DateTime = note.DateTime,
+                Date = note.DateTime.ToString("s"),
                 CreatedAt = DateTime.Now
             };
             await Database.SaveNoteAsync(noteSav);

@@ -5,8 +5,12 @@ window.keyListener = {
     // One keydown listener for the document; each call only swaps the reference it reports to.
     initialize: function (dotNetRef) {
         if (this.dotNetRef === null) {
-            document.addEventListener("keydown", e => this.dotNetRef.invokeMethodAsync("OnKeyPressed",
-                { ctrl: e.ctrlKey, shift: e.shiftKey, alt: e.altKey, key: e.key }));
+            document.addEventListener("keydown", e => {
+                // A modifier pressed alone is no combination, so it is not reported.
+                if (["Control", "Shift", "Alt", "Meta"].includes(e.key)) return;
+                this.dotNetRef.invokeMethodAsync("OnKeyPressed",
+                    { ctrl: e.ctrlKey, shift: e.shiftKey, alt: e.altKey, key: e.key });
+            });
         }
         this.dotNetRef = dotNetRef;
     }
