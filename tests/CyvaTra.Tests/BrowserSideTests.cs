@@ -68,10 +68,17 @@ public class BrowserSideTests : PageTest
         layout.WaitForAssertion(() => Assert.Contains("Kurznotiz:", layout.Markup));
         layout.Find("input[maxlength='100']").Input("Milch");
         layout.WaitForAssertion(() => Assert.Contains("5 / 100", layout.Markup));
+        Assert.Equal("button", layout.Find("form button.btn1").GetAttribute("type"));
         await layout.Find("form button.btn1").ClickAsync(new());
 
         var shortNote = Assert.Single(await Database.ShortGetNotesAsync());
         Assert.Equal(("Milch", DateTime.Today), (shortNote.Title, shortNote.DateTime));
+        // Enter in the field submits the form.
+        await PressKey("x");
+        layout.WaitForElement("input[maxlength='100']").Input("Brot");
+        await layout.Find("form").SubmitAsync();
+        Assert.Equal(2, (await Database.ShortGetNotesAsync()).Count);
+        await Database.ShortDeleteNoteAsync((await Database.ShortGetNotesAsync())[1]);
         var home = Render<Home>();
         home.WaitForAssertion(() => Assert.Contains("Milch", home.Find("div.w-shortNoteHome").TextContent));
         await home.Find("div.w-shortNoteHome span.trashRed").ClickAsync(new());
@@ -165,7 +172,8 @@ public class BrowserSideTests : PageTest
     {
         JSInterop.Setup<int>("getWindowWidth").SetResult(1200);
         var day = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 15);
-        var note = new Note { Title = "Friseur", Notiz = "10 Uhr", Color = "#ffffff", Topic = "Termin", DateTime = day };
+        // The model's default colour is the three-digit "#fff".
+        var note = new Note { Title = "Friseur", Notiz = "10 Uhr", Topic = "Termin", DateTime = day };
         await Database.SaveNoteAsync(note);
         await Database.ShortSaveNoteAsync(new ShortNote { Title = "Schirm", DateTime = day });
 
@@ -180,6 +188,11 @@ public class BrowserSideTests : PageTest
         calendar.WaitForElement("input[maxlength='100']").Input("Brief");
         await calendar.Find("form button.btn1").ClickAsync(new());
         Assert.Contains(await Database.ShortGetNotesAsync(), n => n.Title == "Brief" && n.DateTime == day);
+        calendar.Find("span.btn1").Click();
+        calendar.WaitForElement("input[maxlength='100']").Input("Karte");
+        await calendar.Find("form").SubmitAsync();
+        Assert.Contains(await Database.ShortGetNotesAsync(), n => n.Title == "Karte" && n.DateTime == day);
+        await Database.ShortDeleteNoteAsync((await Database.ShortGetNotesAsync()).Last());
 
         await calendar.FindAll("div.shortNotes span.trashRed")[0].ClickAsync(new());
         Assert.Equal("Brief", Assert.Single(await Database.ShortGetNotesAsync()).Title);

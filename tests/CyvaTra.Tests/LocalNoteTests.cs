@@ -60,6 +60,7 @@ public class LocalNoteTests : PageTest
 
         Assert.Contains("Titel darf nicht leer sein", create.Markup);
         Assert.Empty(await Database.GetNotesAsync());
+        Assert.Equal("Ohne Titel", Preferences.Get("AddNote-Note", ""));
     }
 
     [Fact]
@@ -84,9 +85,13 @@ public class LocalNoteTests : PageTest
     public async Task EditSavesAllFields()
     {
         var note = await SaveNote();
+        var unchanged = Render<NotizenEditLocal>(p => p.Add(e => e.Id, note.Id));
+        await unchanged.WaitForElement("button.btn1").ClickAsync(new());
+        Assert.Null((await Database.GetNoteAsync(note.Id)).Date);
 
         var edit = Render<NotizenEditLocal>(p => p.Add(e => e.Id, note.Id));
-        edit.WaitForElement("input[type=text]").Input("Wocheneinkauf");
+        edit.WaitForElement("input[type=checkbox]").Input(new ChangeEventArgs { Value = true });
+        edit.Find("input[type=text]").Input("Wocheneinkauf");
         edit.Find("textarea").Input("Brot");
         edit.Find("input[type=color]").Input("#123456");
         edit.Find("select").Input("Termin");
@@ -104,6 +109,8 @@ public class LocalNoteTests : PageTest
         var note = await SaveNote();
         var first = Render<NotizenEditLocal>(p => p.Add(e => e.Id, note.Id));
         first.WaitForElement("input[type=text]").Input("Entwurf");
+        first.Find("input[type=checkbox]").Input(new ChangeEventArgs { Value = true });
+        first.Find("input[type=date]").Input("");
 
         var reopened = Render<NotizenEditLocal>(p => p.Add(e => e.Id, note.Id));
         Assert.Equal("Entwurf", reopened.WaitForElement("input[type=text]").GetAttribute("value"));

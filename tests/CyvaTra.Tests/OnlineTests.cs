@@ -6,6 +6,7 @@ using CyvaTra.Components.Pages;
 using CyvaTra.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;
 
 namespace CyvaTra.Tests;
@@ -40,10 +41,10 @@ public class OnlineTests : PageTest
         return user;
     }
 
-    private async Task<int> AddOnlineNote(int user, string title, string topic, string? date = null)
+    private async Task<int> AddOnlineNote(int user, string title, string topic, string? date = null, string color = "#ffffff")
     {
         var response = await Api.PostAsJsonAsync("api/ZalmeVel/CyvaTra/addNote/withDate",
-            new { Title = title, Notiz = "Text zu " + title, Farbe = "#ffffff", Thema = topic, id = user, Datum = date });
+            new { Title = title, Notiz = "Text zu " + title, Farbe = color, Thema = topic, id = user, Datum = date });
         return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
     }
 
@@ -69,6 +70,7 @@ public class OnlineTests : PageTest
         reopened.WaitForAssertion(() => Assert.Equal(Password, reopened.FindAll("input[type=password]")[1].GetAttribute("value")));
         Assert.Equal(name, reopened.Find("input").GetAttribute("value"));
         Assert.Equal(name + "@example.org", reopened.Find("input[type=email]").GetAttribute("value"));
+        reopened.WaitForAssertion(() => Assert.Contains("Username ist noch frei", reopened.Markup));
         await reopened.Find("button.btn1").ClickAsync(new());
 
         Assert.EndsWith("/login", Navigation.Uri);
@@ -130,6 +132,24 @@ public class OnlineTests : PageTest
     }
 
     [Fact]
+    public async Task ServerWithoutNotesApiFailsVisibly()
+    {
+        // The app's own host answers the notes routes with an error and no JSON body.
+        Services.AddSingleton(Fixture.App.CreateClient());
+
+        var login = Render<Login>();
+        login.Find("input").Change("nutzer");
+        login.Find("input[type=password]").Change(Password);
+        await login.Find("button.btn1").ClickAsync(new());
+        Assert.Contains("Login fehlgeschlagen", login.Find("p.bg-red-500").TextContent);
+
+        Preferences.Set("id", 1);
+        var list = Render<Notizen>();
+        list.WaitForAssertion(() => Assert.Contains("Error", list.Find("a.relative").TextContent));
+        Assert.Contains("color: black", list.Find("a.relative div").GetAttribute("style"));
+    }
+
+    [Fact]
     public async Task HomeGreetsAndShowsNotesOfTheHomeTopic()
     {
         var (name, id) = await SignIn();
@@ -173,7 +193,7 @@ public class OnlineTests : PageTest
     {
         var (_, id) = await SignIn();
         var onlineImportant = await AddOnlineNote(id, "Arzt", "Wichtig");
-        var onlineInfo = await AddOnlineNote(id, "Rezept", "Info");
+        var onlineInfo = await AddOnlineNote(id, "Rezept", "Info", color: "#fff");
         var localImportant = new Note { Title = "Pass", Notiz = "Verlängern", Color = "#ffffff", Topic = "Wichtig" };
         var localInfo = new Note { Title = "Zug", Notiz = "Gleis 4", Color = "#ffffff", Topic = "Info" };
         await Database.SaveNoteAsync(localImportant);
@@ -185,6 +205,35 @@ public class OnlineTests : PageTest
         list.Find("select").Input("Wichtig");
 
         list.WaitForAssertion(() => Assert.Equal(new[] { links[0], links[2] }, list.FindAll("a.relative").Select(a => a.GetAttribute("href"))));
+    }
+
+    /// <summary>
+    /// A network whose changes arrive on a thread-pool thread, as the platform's do.
+    /// </summary>
+    private sealed class SwitchingNetwork : IConnectivity
+    {
+        public NetworkAccess NetworkAccess { get; private set; } = NetworkAccess.Internet;
+
+        public event EventHandler<ConnectivityChangedEventArgs>? ConnectivityChanged;
+
+        public Task Switch(NetworkAccess access) => Task.Run(() =>
+        {
+            NetworkAccess = access;
+            ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(access));
+        });
+    }
+
+    [Fact]
+    public async Task NotizenFollowsNetworkChangesFromAnyThread()
+    {
+        var network = new SwitchingNetwork();
+        Services.AddSingleton<IConnectivity>(network);
+        var list = Render<Notizen>();
+        list.WaitForAssertion(() => Assert.Contains("Anmelden, um Online Notizen anzuzeigen.", list.Markup));
+
+        await network.Switch(NetworkAccess.None);
+
+        list.WaitForAssertion(() => Assert.Contains("Gerät ist nicht mit einem Netzwerk verbunden", list.Markup));
     }
 
     [Fact]
@@ -239,6 +288,27 @@ public class OnlineTests : PageTest
         Assert.EndsWith("/notizen", Navigation.Uri);
     }
 
+    /// <summary>
+    /// A notes server that never answers, so a page stays loading.
+    /// </summary>
+    private sealed class SilentServer : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            new TaskCompletionSource<HttpResponseMessage>().Task;
+    }
+
+    [Fact]
+    public async Task DownloadWhileTheNoteLoadsSavesNothing()
+    {
+        Services.AddSingleton(new HttpClient(new SilentServer()) { BaseAddress = Fixture.Server.ClientOptions.BaseAddress });
+
+        var detail = Render<NotizenDetail>(p => p.Add(d => d.Id, 1));
+        Assert.Contains("Loading...", detail.Markup);
+        await detail.Find("span.download").ClickAsync(new());
+
+        Assert.Empty(await Database.GetNotesAsync());
+    }
+
     [Fact]
     public async Task LocalDetailUploadsTheNote()
     {
@@ -265,7 +335,10 @@ public class OnlineTests : PageTest
         var edit = Render<NotizenEdit>(p => p.Add(e => e.Id, note));
         edit.WaitForElement("input[type=text]").Input("Neu");
         edit.Find("textarea").Input("Geändert");
+        edit.Find("input[type=date]").Input("");
         await edit.Find("button.btn1").ClickAsync(new());
+        var reopened = Render<NotizenEdit>(p => p.Add(e => e.Id, note));
+        Assert.Equal("2026-12-24", reopened.WaitForElement("input[type=date]").GetAttribute("value"));
 
         Assert.EndsWith($"/notizen/{note}", Navigation.Uri);
         var detail = Render<NotizenDetail>(p => p.Add(d => d.Id, note));
@@ -282,8 +355,11 @@ public class OnlineTests : PageTest
         var edit = Render<NotizenEdit>(p => p.Add(e => e.Id, note));
         edit.WaitForElement("input[type=checkbox]").Input(new ChangeEventArgs { Value = false });
         await edit.Find("button.btn1").ClickAsync(new());
+        var undated = await AddOnlineNote(id, "Ohne", "Info");
+        var unchanged = Render<NotizenEdit>(p => p.Add(e => e.Id, undated));
+        await unchanged.WaitForElement("button.btn1").ClickAsync(new());
 
-        Assert.Equal(JsonValueKind.Null, Assert.Single(await OnlineNotes(id)).GetProperty("date").ValueKind);
+        Assert.All(await OnlineNotes(id), n => Assert.Equal(JsonValueKind.Null, n.GetProperty("date").ValueKind));
     }
 
     [Fact]
@@ -291,7 +367,7 @@ public class OnlineTests : PageTest
     {
         var (_, id) = await SignIn();
         var day = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 15);
-        var note = await AddOnlineNote(id, "Feier", "Termin", day.ToString("s"));
+        var note = await AddOnlineNote(id, "Feier", "Termin", day.ToString("s"), "#fff");
 
         var calendar = Render<Kalender>();
         calendar.WaitForAssertion(() => Assert.NotEmpty(JSInterop.Invocations["registerResizeCallback"]));

@@ -80,6 +80,9 @@ namespace CyvaTra.Components.Layout
 
                 builder.OpenElement(23, "form");
                 builder.AddAttribute(24, "class", "w-full flex flex-col items-center");
+                // Enter in the field submits the form; the handler keeps that submission in Blazor,
+                // so the page is not reloaded.
+                builder.AddAttribute(24, "onsubmit", EventCallback.Factory.Create(this, AddShortNote));
 
                 builder.OpenElement(25, "div");
                 builder.AddAttribute(26, "class", "flex w-full justify-center items-center p-0");
@@ -115,6 +118,7 @@ namespace CyvaTra.Components.Layout
 
                 builder.OpenElement(41, "button");
                 builder.AddAttribute(42, "class", "btn1 mt-4");
+                builder.AddAttribute(42, "type", "button");
                 builder.AddAttribute(43, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddShortNote));
                 builder.AddMarkupContent(44, "Kurz Notiz hinzufügen");
                 builder.CloseElement();

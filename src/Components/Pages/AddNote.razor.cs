@@ -67,6 +67,10 @@ namespace CyvaTra.Components.Pages
 
         private bool loading;
         private int id;
+        /// <summary>
+        /// Set once a save path has stored the note; only then does AddNoteFunc clear the draft.
+        /// </summary>
+        private bool saved;
 
         private bool TitleIsOk;
         private bool NotizIsOk;
@@ -298,6 +302,10 @@ namespace CyvaTra.Components.Pages
             // keyboard.
             isMobile = DeviceInfo.Platform == DevicePlatform.Android || DeviceInfo.Platform == DevicePlatform.iOS;
 
+            // The counters start at the lengths of a restored draft.
+            anzWordsTitel = Title.Length;
+            anzWordsNote = Notiz.Length;
+
             if (Title.TrimStart() == "")
             {
                 TitleMessage = "Titel darf nicht leer sein";
@@ -366,7 +374,6 @@ namespace CyvaTra.Components.Pages
             Title = e.Value?.ToString();
             Preferences.Set("AddNote-Title", Title);
             // The counter shows characters, not words, against the maxlength of 70 on the input.
-            // Both counters start at 0 when the page opens, even when a restored draft is present.
             anzWordsTitel = Title.Length;
 
             if (Title.TrimStart() == "")
@@ -479,15 +486,17 @@ namespace CyvaTra.Components.Pages
                     }
                 }
 
-                // These keys are cleared whenever the button is pressed, even when validation
-                // failed and nothing was saved, so an invalid draft loses its title and text on
-                // the next visit. Topic, date, show-date and the online/local choice are kept.
-                Preferences.Set("AddNote-Title", "");
-                Preferences.Set("AddNote-Note", "");
-                // The upper-case "#FFFFFF" differs in case from the "#ffffff" default and from the
-                // value ResetChanges writes. Any code that compares colours as plain strings would
-                // treat them as different.
-                Preferences.Set("AddNote-Color", "#FFFFFF");
+                // These keys are cleared only after the note was stored, so a refused or failed
+                // save keeps the draft. Topic, date, show-date and the online/local choice are kept.
+                if (saved)
+                {
+                    Preferences.Set("AddNote-Title", "");
+                    Preferences.Set("AddNote-Note", "");
+                    // The upper-case "#FFFFFF" differs in case from the "#ffffff" default and from
+                    // the value ResetChanges writes. Any code that compares colours as plain
+                    // strings would treat them as different.
+                    Preferences.Set("AddNote-Color", "#FFFFFF");
+                }
             }
             catch (Exception e)
             {
@@ -522,10 +531,10 @@ namespace CyvaTra.Components.Pages
                 var response = await Http.SendAsync(request); //rufe die api auf
 
                 // On a non-success status or an exception, the fields stay as typed and the page
-                // stays open, so the user can press the button again. The draft keys are still
-                // cleared afterwards by AddNoteFunc.
+                // stays open, so the user can press the button again. The draft keys are kept.
                 if (response.IsSuccessStatusCode)
                 {
+                    saved = true;
                     Title = "";
                     Notiz = "";
                     // Farbe and Thema are blanked here, but the page navigates away in the next
@@ -571,6 +580,7 @@ namespace CyvaTra.Components.Pages
 
                 if (response.IsSuccessStatusCode)
                 {
+                    saved = true;
                     Title = "";
                     Notiz = "";
                     Farbe = "";
@@ -596,6 +606,7 @@ namespace CyvaTra.Components.Pages
             };
 
             await Database.SaveNoteAsync(n); //Trage ein
+            saved = true;
             // The returned list is discarded, so this call has no effect on what the next page
             // shows.
             await Database.GetNotesAsync(); //Rufe eiun kram auf
@@ -619,6 +630,7 @@ namespace CyvaTra.Components.Pages
             };
 
             await Database.SaveNoteAsync(n); //trage den kram ein
+            saved = true;
             await Database.GetNotesAsync(); //Rufe eiun kram auf
 
             Navigation.NavigateTo("/notizen", forceLoad: false, replace: false);

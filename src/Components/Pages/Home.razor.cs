@@ -393,6 +393,12 @@ public class Home: ComponentBase, IDisposable
             hex = hex.Substring(1);
         }
 
+        // Kurzform mit drei Ziffern auf sechs erweitern, "fff" wird "ffffff"
+        if (hex.Length == 3)
+        {
+            hex = string.Concat(hex.Select(c => new string(c, 2)));
+        }
+
         if (hex.Length != 6)
         {
             throw new ArgumentException("Hex-Farbwert muss 6 Zeichen lang sein.");
@@ -470,10 +476,11 @@ public class Home: ComponentBase, IDisposable
         {
             notes = new List<NoteClass> { new NoteClass { Title = "Exception", Note = ex.Message } };
         }
+    // The empty-state hints follow the topic that the lists above show; "Alle" shows every note.
     notesTrue = true;
     foreach (var note in notes)
     {
-        if (note.Topic == "Wichtig")
+        if (note.Topic == Preferences.Get("Home-Topic", "Wichtig") || Preferences.Get("Home-Topic", "Wichtig") == "Alle")
         {
             notesTrue = false;
         }
@@ -481,7 +488,7 @@ public class Home: ComponentBase, IDisposable
     localNotesTrue = true;
     foreach (var note in localNotes)
     {
-        if (note.Topic == "Wichtig")
+        if (note.Topic == Preferences.Get("Home-Topic", "Wichtig") || Preferences.Get("Home-Topic", "Wichtig") == "Alle")
         {
             localNotesTrue = false;
         }
@@ -588,13 +595,14 @@ public class Home: ComponentBase, IDisposable
     private void OnConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
     {
         isConnected = e.NetworkAccess == NetworkAccess.Internet;
-        StateHasChanged();
+        // The event may come from another thread, so the render goes through the dispatcher.
+        InvokeAsync(StateHasChanged);
     }
 
     private async Task DeleteShortNote(ShortNote note)
     {
         await Database.ShortDeleteNoteAsync(note);
-        shortNotes = await Database.ShortGetNotesAsync();
+        shortNotes = (await Database.ShortGetNotesAsync()).Where(n => n.DateTime == DateTime.Today).ToList();
     }
 
 }

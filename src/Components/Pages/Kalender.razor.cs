@@ -21,7 +21,7 @@ using Microsoft.Maui.Storage;
 namespace CyvaTra.Components.Pages
 {
 	[Route("/kalender")]
-	public class Kalender : ComponentBase
+	public class Kalender : ComponentBase, IDisposable
 	{
 		// Variablen ############################
 
@@ -42,6 +42,7 @@ namespace CyvaTra.Components.Pages
 		private bool loading;
 		private bool isConnected;
 		private int id;
+		private DotNetObjectReference<Kalender> _dotNetRef;
 
 		[Inject] private IJSRuntime JSRuntime { get; set; }
 		[Inject] private NavigationManager Navigation { get; set; }
@@ -101,6 +102,8 @@ namespace CyvaTra.Components.Pages
 				builder.AddMarkupContent(33, "<h2 class=\"text-white\">Kurznotiz:</h2>\r\n            ");
 				builder.OpenElement(34, "form");
 				builder.AddAttribute(35, "class", "w-full flex flex-col items-center");
+				// Enter in the field submits the form; the handler adds the note without a reload.
+				builder.AddAttribute(35, "onsubmit", EventCallback.Factory.Create(this, AddShortNote));
 				builder.OpenElement(36, "div");
 				builder.AddAttribute(37, "class", "flex w-full justify-center items-center p-0");
 				builder.AddAttribute(38, "style", "margin-left: 10%;");
@@ -370,9 +373,9 @@ namespace CyvaTra.Components.Pages
 				isConnected = Connectivity.NetworkAccess == NetworkAccess.Internet;
 				Connectivity.ConnectivityChanged += OnConnectivityChanged;
 				// Registers this component so the JavaScript resize handler can call the
-				// [JSInvokable] UpdateWindowWidth(int) below. The reference created here is never
-				// disposed in the shown code.
-				await JSRuntime.InvokeVoidAsync("registerResizeCallback", DotNetObjectReference.Create(this));
+				// [JSInvokable] UpdateWindowWidth(int) below. Dispose releases the reference.
+				_dotNetRef = DotNetObjectReference.Create(this);
+				await JSRuntime.InvokeVoidAsync("registerResizeCallback", _dotNetRef);
 				// Asks getWindowWidth for the current width, so a wide window starts with the long
 				// label.
 				await UpdateWindowWidth();
@@ -556,9 +559,9 @@ namespace CyvaTra.Components.Pages
 							note.DateTime = dateTime;
 						}
 
-						// This throws for any colour that is not six hex digits. Inside the try
-						// block, that replaces the whole online list with the single "Exception"
-						// entry.
+						// This throws for any colour that is not three or six hex digits. Inside
+						// the try block, that replaces the whole online list with the single
+						// "Exception" entry.
 						var rgb = HexToRgb(note.Color);
 						note.brightness = CalculateBrightness(rgb.r, rgb.g, rgb.b);
 					}
@@ -605,13 +608,19 @@ namespace CyvaTra.Components.Pages
 
 
 		/// <summary>
-		/// The connectivity event can fire outside a Blazor event handler, so a rerender is
-		/// requested explicitly.
+		/// The connectivity event can fire outside a Blazor event handler and on another thread, so
+		/// a rerender is requested explicitly through the renderer's dispatcher.
 		/// </summary>
 		private void OnConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
 		{
 			isConnected = e.NetworkAccess == NetworkAccess.Internet;
-			StateHasChanged();
+			InvokeAsync(StateHasChanged);
+		}
+
+		public void Dispose()
+		{
+			_dotNetRef?.Dispose();
+			Connectivity.ConnectivityChanged -= OnConnectivityChanged;
 		}
 
 		/// <summary>
@@ -641,9 +650,8 @@ namespace CyvaTra.Components.Pages
 			await Database.ShortSaveNoteAsync(note);
 			shortNotes = await Database.ShortGetNotesAsync();
 
-			// ShortTitleLength is not reset here, so the counter and border colour keep their old
-			// value the next time the field opens.
 			ShortTitle = ""; // Eingabefeld zurücksetzen
+			ShortTitleLength = 0;
 			showShortNoteInputField = false;
 		}
 
@@ -690,8 +698,8 @@ namespace CyvaTra.Components.Pages
 
 		/// <summary>
 		/// Splits a "#RRGGBB" or "RRGGBB" string into its three channels, e.g. "#FF8000" gives
-		/// (255, 128, 0). Only six-digit input is accepted, so the NoteClass default "#fff" has
-		/// length 3 after the '#' is removed and throws here.
+		/// (255, 128, 0). The three-digit form, such as the NoteClass default "#fff", is widened to
+		/// six digits first.
 		/// </summary>
 		private static (int r, int g, int b) HexToRgb(string hex)
 		{
@@ -699,6 +707,12 @@ namespace CyvaTra.Components.Pages
 			if (hex.StartsWith("#"))
 			{
 				hex = hex.Substring(1);
+			}
+
+			// Kurzform mit drei Ziffern auf sechs erweitern, "fff" wird "ffffff"
+			if (hex.Length == 3)
+			{
+				hex = string.Concat(hex.Select(c => new string(c, 2)));
 			}
 
 			// Sicherstellen, dass die Länge des Hex-Strings 6 ist

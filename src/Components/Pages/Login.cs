@@ -168,8 +168,7 @@ namespace CyvaTra.Components.Pages
                 else
                 {
                     // A failed status is still parsed as ResponseData so the server's message can
-                    // be shown; a non-JSON error body throws and lands in the catch, leaving
-                    // message unchanged.
+                    // be shown; a non-JSON error body throws and lands in the catch.
                     var result = await response.Content.ReadFromJsonAsync<ResponseData>();
                     if (result != null)
                     {
@@ -182,9 +181,10 @@ namespace CyvaTra.Components.Pages
             }
             catch (Exception)
             {
-                // Any exception, including network failure or unreadable JSON, resets id to 0
-                // without setting a message, so the user sees no error text.
+                // Any exception, including network failure or unreadable JSON, resets id to 0 and
+                // shows that the login failed.
                 id = 0;
+                message = "Login fehlgeschlagen, der Server ist nicht erreichbar oder antwortet fehlerhaft.";
             }
             loading = false;
         }

@@ -26,7 +26,7 @@ using Microsoft.Maui.Networking;
 namespace CyvaTra.Components.Pages
 {
     [Route("/notizen")]
-    public class Notizen : ComponentBase
+    public class Notizen : ComponentBase, IDisposable
     {
         private class NoteClass
         {
@@ -378,8 +378,8 @@ namespace CyvaTra.Components.Pages
 
 
         /// <summary>
-        /// Expects exactly six hex digits after an optional '#'. Any other length throws
-        /// ArgumentException. For example, "#1E90FF" gives (30, 144, 255).
+        /// Expects six hex digits, or the three-digit short form, after an optional '#'. Any other
+        /// length throws ArgumentException. For example, "#1E90FF" gives (30, 144, 255).
         /// </summary>
         static (int r, int g, int b) HexToRgb(string hex)
         {
@@ -387,6 +387,12 @@ namespace CyvaTra.Components.Pages
             if (hex.StartsWith("#"))
             {
                 hex = hex.Substring(1);
+            }
+
+            // Kurzform mit drei Ziffern auf sechs erweitern, "fff" wird "ffffff"
+            if (hex.Length == 3)
+            {
+                hex = string.Concat(hex.Select(c => new string(c, 2)));
             }
 
             // Stellen Sie sicher, dass der Hex-Wert 6 Zeichen hat
@@ -479,10 +485,10 @@ namespace CyvaTra.Components.Pages
                 else
                 {
                     // Failures are shown as a single pseudo-note with the reason as its text. Its
-                    // brightness stays 0, so the card is drawn with white text.
+                    // brightness is that of its white default colour, so the text is black.
                     notes = new List<NoteClass>
                 {
-                    new NoteClass { Title = "Error", Note = response.ReasonPhrase ?? "Unknown error" }
+                    new NoteClass { Title = "Error", Note = response.ReasonPhrase ?? "Unknown error", brightness = 1 }
                 };
                 }
             }
@@ -491,7 +497,7 @@ namespace CyvaTra.Components.Pages
             {
                 notes = new List<NoteClass>
             {
-                new NoteClass { Title = "Exception", Note = ex.Message }
+                new NoteClass { Title = "Exception", Note = ex.Message, brightness = 1 }
             };
             }
 
@@ -521,10 +527,16 @@ namespace CyvaTra.Components.Pages
 
         private void OnConnectivityChanged(object? sender, ConnectivityChangedEventArgs e)
         {
-            // The event may arrive off the UI thread. StateHasChanged is needed because this is
-            // not a component event, so no re-render happens on its own.
+            // The event may arrive off the UI thread, so the render goes through the dispatcher.
+            // It is needed because this is not a component event, so no re-render happens on its
+            // own.
             isConnected = e.NetworkAccess == NetworkAccess.Internet;
-            StateHasChanged();
+            InvokeAsync(StateHasChanged);
+        }
+
+        public void Dispose()
+        {
+            Connectivity.ConnectivityChanged -= OnConnectivityChanged;
         }
 
         private void SelectChange(ChangeEventArgs e)

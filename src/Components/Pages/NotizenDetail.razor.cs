@@ -241,7 +241,13 @@ namespace CyvaTra.Components.Pages
                 hex = hex.Substring(1);
             }
 
-            // Only the six-digit form is accepted, with or without "#". Any other length throws.
+            // The three-digit short form is widened to six digits, "fff" becomes "ffffff".
+            if (hex.Length == 3)
+            {
+                hex = string.Concat(hex.Select(c => new string(c, 2)));
+            }
+
+            // Then only six digits are accepted, with or without "#". Any other length throws.
             // Inside FetchNote that exception lands in its catch and is shown as an "Exception"
             // note.
             if (hex.Length != 6)
@@ -363,6 +369,9 @@ namespace CyvaTra.Components.Pages
 
         private async Task DownloadNote()
         {
+            // The icon is shown while the note is still loading; there is nothing to save yet.
+            if (note == null)
+                return;
             Note download = new Note();
             download.Title = note.Title;
             download.Notiz = note.Note;

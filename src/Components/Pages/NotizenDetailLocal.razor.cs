@@ -231,11 +231,17 @@ namespace CyvaTra.Components.Pages
                 hex = hex.Substring(1);
             }
 
+            // Kurzform mit drei Ziffern auf sechs erweitern, "fff" wird "ffffff"
+            if (hex.Length == 3)
+            {
+                hex = string.Concat(hex.Select(c => new string(c, 2)));
+            }
+
             // Überprüfen, ob die Hex-Zeichenkette die richtige Länge hat
             if (hex.Length != 6)
             {
-                // Three-digit shorthand and eight-digit colours with alpha are rejected here; the
-                // exception propagates out of FetchNote, so loading stays true.
+                // Eight-digit colours with alpha are rejected here; the exception propagates out
+                // of FetchNote, so loading stays true.
                 throw new ArgumentException("Hex-Farbwert muss 6 Zeichen lang sein.");
             }
 
@@ -277,6 +283,9 @@ namespace CyvaTra.Components.Pages
 
         private async Task DeleteNote()
         {
+            // No note is stored under this id, so there is nothing to delete.
+            if (note == null)
+                return;
             // Deletion runs before navigation, so the list page loads without the removed note.
             await Database.DeleteNoteAsync(note);
             Navigation.NavigateTo("/notizen", forceLoad: false, replace: false);
@@ -284,6 +293,9 @@ namespace CyvaTra.Components.Pages
 
         private async Task uploadNote()
         {
+            // No note is stored under this id, so there is nothing to upload.
+            if (note == null)
+                return;
             // The user id comes from Preferences and defaults to 0 when no "id" key is stored.
             int idUser = Preferences.Get("id", 0);
             object newNote = new { Title = note.Title, Notiz = note.Notiz, Farbe = note.Color, Thema = note.Topic, id = idUser };

@@ -259,14 +259,15 @@ namespace CyvaTra.Components.Pages
         {
             await FetchNote();
             // A date is restored when the server sent one or a local draft date exists for this
-            // note. Otherwise the picker starts at today.
-            if (note.Date != "" && note.Date != null || Preferences.Get(note.Id + "EditNote-Date", null) != null)
+            // note; an empty draft, left by a cleared date field, counts as none. Otherwise the
+            // picker starts at today.
+            if (note.Date != "" && note.Date != null || Preferences.Get(note.Id + "EditNote-Date", "") != "")
             {
                 // The stored draft date wins over the server value. RoundtripKind keeps any offset
                 // or Kind marker in the string; a plain "yyyy-MM-dd" from the date input parses as
                 // an unspecified-kind midnight.
                 note.DateTime = DateTime.Parse(
-                    Preferences.Get(note.Id + "EditNote-Date", note.Date),
+                    Preferences.Get(note.Id + "EditNote-Date", "") is { Length: > 0 } draft ? draft : note.Date,
                     null,
                     DateTimeStyles.RoundtripKind
                 );
@@ -276,10 +277,6 @@ namespace CyvaTra.Components.Pages
             {
                 note.DateTime = DateTime.Today;
             }
-            // The counters are taken from the server values, before the draft overlay below.
-            anzWordsTitel = note.Title.Length;
-            anzWordsNote = note.Note.Length;
-
             // The loaded values are overlaid with unsaved local drafts. Keys are the note id
             // followed by a suffix, e.g. note 12 gives "12EditNote-Title". Each Get falls back to
             // the server value when no draft exists.
@@ -287,7 +284,11 @@ namespace CyvaTra.Components.Pages
             note.Topic = Preferences.Get(note.Id + "EditNote-Topic", note.Topic);
             note.Title = Preferences.Get(note.Id + "EditNote-Title", note.Title);
             note.Note = Preferences.Get(note.Id + "EditNote-Note", note.Note);
-            showDate = Preferences.Get(note.Id + "EditNote-ShowDate", true);
+            // Without a stored choice the date section is open only for a note that has a date.
+            showDate = Preferences.Get(note.Id + "EditNote-ShowDate", !string.IsNullOrEmpty(note.Date));
+            // The counters are taken after the draft overlay, so they match the fields.
+            anzWordsTitel = note.Title.Length;
+            anzWordsNote = note.Note.Length;
         }
 
         private async Task ResetChanges()

@@ -233,18 +233,19 @@ namespace CyvaTra.Components.Pages
 
         /// <summary>
         /// Order matters: the note must be fetched before any Preferences key can be built from its
-        /// id, and counters are taken before draft values overwrite the fields.
+        /// id, and counters are taken after draft values overwrite the fields.
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
             await FetchNote();
-            // A date applies if the note has one or a draft date was stored; otherwise the picker
-            // defaults to today.
-            if (note.Date != "" && note.Date != null || Preferences.Get(note.Id.ToString() + "EditNote-local-Date", null) != null)
+            // A date applies if the note has one or a draft date was stored; an empty draft, left by
+            // a cleared date field, counts as none. Otherwise the picker defaults to today.
+            if (note.Date != "" && note.Date != null || Preferences.Get(note.Id.ToString() + "EditNote-local-Date", "") != "")
             {
                 // The draft date wins over the stored date; RoundtripKind keeps a UTC or local
                 // kind written in ISO form.
-                DateTime dateTime = DateTime.Parse(Preferences.Get(note.Id.ToString() + "EditNote-local-Date", note.Date), null, System.Globalization.DateTimeStyles.RoundtripKind);
+                DateTime dateTime = DateTime.Parse(Preferences.Get(note.Id.ToString() + "EditNote-local-Date", "") is { Length: > 0 } draft ? draft : note.Date,
+                    null, System.Globalization.DateTimeStyles.RoundtripKind);
                 note.DateTime = dateTime;
                 showDate = Preferences.Get(note.Id.ToString() + "EditNote-ShowDate", true);
             }
@@ -252,17 +253,15 @@ namespace CyvaTra.Components.Pages
             {
                 note.DateTime = DateTime.Today;
             }
-            // Counters come from the stored text, not the draft loaded below, so they can differ
-            // until the next keystroke.
-            anzWordsTitel = note.Title.Length;
-            anzWordsNote = note.Notiz.Length;
             note.Color = Preferences.Get(note.Id.ToString() + "EditNote-local-Color", note.Color);
             note.Topic = Preferences.Get(note.Id.ToString() + "EditNote-local-Topic", note.Topic);
             note.Title = Preferences.Get(note.Id.ToString() + "EditNote-local-Title", note.Title);
             note.Notiz = Preferences.Get(note.Id.ToString() + "EditNote-local-Note", note.Notiz);
-            // The default is true, so with no saved draft the date section starts open even for a
-            // note without a date.
-            showDate = Preferences.Get(note.Id.ToString() + "EditNote-local-ShowDate", true);
+            // With no saved draft the date section starts open only for a note that has a date.
+            showDate = Preferences.Get(note.Id.ToString() + "EditNote-local-ShowDate", !string.IsNullOrEmpty(note.Date));
+            // Counters come from the fields as shown, drafts included.
+            anzWordsTitel = note.Title.Length;
+            anzWordsNote = note.Notiz.Length;
         }
         /// <summary>
         /// Runs before OnInitializedAsync, so isMobile is set before the first real render.

@@ -283,7 +283,7 @@ public class SignUp : ComponentBase
 
     /// <summary>
     /// The check is started without awaiting it, so results of overlapping requests can arrive out
-    /// of order and the last response to finish sets the message.
+    /// of order; CheckUsername drops a result whose name is no longer in the field.
     /// </summary>
     private void HandleInputUsernameChange(ChangeEventArgs e)
     {
@@ -321,7 +321,7 @@ public class SignUp : ComponentBase
             if (response.IsSuccessStatusCode)
             {
                 var data = await response.Content.ReadFromJsonAsync<usernameMessagee>();
-                if (data != null)
+                if (data != null && username == usernameInput)
                 {
                     // Only the exact string "true" counts as free; any other message, including
                     // null, is shown as taken.
@@ -337,8 +337,7 @@ public class SignUp : ComponentBase
                         usernameMessageColor = "rgb(239 68 68)";
                         usernameMessageIsOk = false;
                     }
-                    // Saves the field's current value, which may already be newer than the name
-                    // that was checked.
+                    // Saves the field's current value, which is the name that was checked.
                     Preferences.Set("username", usernameInput);
                     StateHasChanged();
                 }
@@ -456,6 +455,10 @@ public class SignUp : ComponentBase
     // SignUp Request
     private async Task TrySignUp()
     {
+        // The request is sent only when every field passed its check.
+        if (!(usernameMessageIsOk && emailMessageIsOk && passwordMessageIsOk && repeatPasswordMessageIsOk))
+            return;
+
         // The anonymous type's member names become the JSON property names, so renaming these
         // fields changes the request body.
         var requestData = new { usernameInput, emailInput, passwordInput , passwordRepeatInput };

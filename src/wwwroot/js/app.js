@@ -17,7 +17,10 @@ window.keyListener = {
 };
 
 window.registerResizeCallback = function (dotNetRef) {
-    window.addEventListener("resize", () => dotNetRef.invokeMethodAsync("UpdateWindowWidth", window.innerWidth));
+    const onResize = () => dotNetRef.invokeMethodAsync("UpdateWindowWidth", window.innerWidth)
+        // Kalender releases its reference when it is left; its listener goes with it.
+        .catch(() => window.removeEventListener("resize", onResize));
+    window.addEventListener("resize", onResize);
 };
 
 window.getWindowWidth = function () {
