@@ -355,10 +355,11 @@ public class OnlineTests : PageTest
         var edit = Render<NotizenEdit>(p => p.Add(e => e.Id, note));
         edit.WaitForElement("input[type=checkbox]").Input(new ChangeEventArgs { Value = false });
         await edit.Find("button.btn1").ClickAsync(new());
+
+        Assert.Equal(JsonValueKind.Null, Assert.Single(await OnlineNotes(id)).GetProperty("date").ValueKind);
         var undated = await AddOnlineNote(id, "Ohne", "Info");
         var unchanged = Render<NotizenEdit>(p => p.Add(e => e.Id, undated));
         await unchanged.WaitForElement("button.btn1").ClickAsync(new());
-
         Assert.All(await OnlineNotes(id), n => Assert.Equal(JsonValueKind.Null, n.GetProperty("date").ValueKind));
     }
 
