@@ -6,23 +6,14 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;
 using System.Net.Http.Json;
-using CyvaTra.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Json;
-using System.Text.Json;
 using System.Threading.Tasks;
-using System.Globalization;
-using CyvaTra.Models;
-using CyvaTra.Services;
-using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Primitives;
-using Microsoft.Maui.Storage;
-using Microsoft.Maui.Networking;
 namespace CyvaTra.Components.Pages
 {
     [Route("/notizen")]
@@ -543,7 +534,7 @@ namespace CyvaTra.Components.Pages
         {
             // Keeps Thema in sync on every keystroke or selection. Render compares it by exact
             // string, and "Alle" disables filtering.
-            Thema = e.Value?.ToString(); ;
+            Thema = e.Value?.ToString();
         }
     }
 }
