@@ -1,4 +1,3 @@
-#pragma warning disable 1591
 #nullable enable
 
 namespace CyvaTra.Components.Pages
@@ -13,86 +12,86 @@ namespace CyvaTra.Components.Pages
     using Microsoft.Maui.Storage;
     using System.Net.Http.Json;
 
-    [global::Microsoft.AspNetCore.Components.RouteAttribute("/login")]
-    public class Login : global::Microsoft.AspNetCore.Components.ComponentBase
+    [Route("/login")]
+    public class Login : ComponentBase
     {
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "w-full h-full flex flex-col justify-center items-center gap-0 text-white login");
-            __builder.AddMarkupContent(2, "<h1 class=\"text-6xl m-0 p-0 mb-5\">Login</h1>");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "w-full h-full flex flex-col justify-center items-center gap-0 text-white login");
+            builder.AddMarkupContent(2, "<h1 class=\"text-6xl m-0 p-0 mb-5\">Login</h1>");
 
             // The error paragraph exists only while message is non-null; its sequence numbers 3 to
             // 5 are skipped otherwise, which keeps diffing stable.
             if (message != null)
             {
-                __builder.OpenElement(3, "p");
-                __builder.AddAttribute(4, "class", "bg-red-500 text-center py-4 rounded-md font-arial login-element");
-                __builder.AddContent(5, message);
-                __builder.CloseElement();
+                builder.OpenElement(3, "p");
+                builder.AddAttribute(4, "class", "bg-red-500 text-center py-4 rounded-md font-arial login-element");
+                builder.AddContent(5, message);
+                builder.CloseElement();
             }
 
-            __builder.AddMarkupContent(6, "<p class=\"text-md p-0 m-0\">Username:</p>\r\n    ");
-            __builder.OpenElement(7, "input");
-            __builder.AddAttribute(8, "class", "mb-5  p-2 rounded-md login-element");
-            __builder.AddAttribute(9, "value", BindConverter.FormatValue(usernameInput, null));
-            __builder.AddAttribute<ChangeEventArgs>(10, "onchange",
+            builder.AddMarkupContent(6, "<p class=\"text-md p-0 m-0\">Username:</p>\r\n    ");
+            builder.OpenElement(7, "input");
+            builder.AddAttribute(8, "class", "mb-5  p-2 rounded-md login-element");
+            builder.AddAttribute(9, "value", BindConverter.FormatValue(usernameInput, null));
+            builder.AddAttribute(10, "onchange",
                 EventCallback.Factory.CreateBinder(this, value => usernameInput = value, usernameInput, null));
             // Marks "value" as updated by the browser, so the renderer does not treat the user's
             // typing as a stale attribute.
-            __builder.SetUpdatesAttributeName("value");
-            __builder.CloseElement();
+            builder.SetUpdatesAttributeName("value");
+            builder.CloseElement();
 
-            __builder.AddMarkupContent(11, "\r\n    ");
-            __builder.AddMarkupContent(12, "<p class=\"text-md p-0 m-0\">Passwort:</p>\r\n    ");
-            __builder.OpenElement(13, "input");
-            __builder.AddAttribute(14, "type", "password");
-            __builder.AddAttribute(15, "class", "mb-2 p-2 rounded-md login-element");
-            __builder.AddAttribute(16, "value", BindConverter.FormatValue(passwordInput, null));
-            __builder.AddAttribute<ChangeEventArgs>(17, "onchange",
+            builder.AddMarkupContent(11, "\r\n    ");
+            builder.AddMarkupContent(12, "<p class=\"text-md p-0 m-0\">Passwort:</p>\r\n    ");
+            builder.OpenElement(13, "input");
+            builder.AddAttribute(14, "type", "password");
+            builder.AddAttribute(15, "class", "mb-2 p-2 rounded-md login-element");
+            builder.AddAttribute(16, "value", BindConverter.FormatValue(passwordInput, null));
+            builder.AddAttribute(17, "onchange",
                 EventCallback.Factory.CreateBinder(this, value => passwordInput = value, passwordInput, null));
-            __builder.SetUpdatesAttributeName("value");
-            __builder.CloseElement();
+            builder.SetUpdatesAttributeName("value");
+            builder.CloseElement();
 
-            __builder.AddMarkupContent(18, "\r\n    ");
-            __builder.OpenElement(19, "div");
-            __builder.AddAttribute(20, "class", "flex mb-5 items-center");
-            __builder.AddMarkupContent(21, "<p class=\"mr-2\">Angemeldet bleiben: </p>\r\n        ");
-            __builder.OpenElement(22, "input");
-            __builder.AddAttribute(23, "type", "checkbox");
-            __builder.AddAttribute(24, "class", "h-5 w-5");
-            __builder.AddAttribute(25, "checked", BindConverter.FormatValue(angemeldetBleiben, null));
-            __builder.AddAttribute<ChangeEventArgs>(26, "onchange",
+            builder.AddMarkupContent(18, "\r\n    ");
+            builder.OpenElement(19, "div");
+            builder.AddAttribute(20, "class", "flex mb-5 items-center");
+            builder.AddMarkupContent(21, "<p class=\"mr-2\">Angemeldet bleiben: </p>\r\n        ");
+            builder.OpenElement(22, "input");
+            builder.AddAttribute(23, "type", "checkbox");
+            builder.AddAttribute(24, "class", "h-5 w-5");
+            builder.AddAttribute(25, "checked", BindConverter.FormatValue(angemeldetBleiben, null));
+            builder.AddAttribute(26, "onchange",
                 EventCallback.Factory.CreateBinder(this, value => angemeldetBleiben = value, angemeldetBleiben, null));
             // Same as above for the checkbox, whose bound attribute is "checked" rather than
             // "value".
-            __builder.SetUpdatesAttributeName("checked");
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.SetUpdatesAttributeName("checked");
+            builder.CloseElement();
+            builder.CloseElement();
 
-            __builder.AddMarkupContent(27, "\r\n    ");
-            __builder.OpenElement(28, "button");
-            __builder.AddAttribute(29, "class", "btn1 login-element");
-            // The Login button runs FetchNotes; nothing checks the loading flag, so repeated
+            builder.AddMarkupContent(27, "\r\n    ");
+            builder.OpenElement(28, "button");
+            builder.AddAttribute(29, "class", "btn1 login-element");
+            // The Login button runs TryLogin; nothing checks the loading flag, so repeated
             // clicks send repeated requests.
-            __builder.AddAttribute<MouseEventArgs>(30, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, FetchNotes));
-            __builder.AddContent(31, "Login");
-            __builder.CloseElement();
+            builder.AddAttribute(30, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, TryLogin));
+            builder.AddContent(31, "Login");
+            builder.CloseElement();
 
-            __builder.AddMarkupContent(32, "\r\n    ");
-            __builder.OpenElement(33, "div");
-            __builder.AddAttribute(34, "class", "flex items-center");
-            __builder.AddMarkupContent(35, "<p class=\"mr-1\">Hast du noch keinen Account &#10140; </p>\r\n        ");
-            __builder.OpenComponent<NavLink>(36);
-            __builder.AddComponentParameter(37, "class", "text-blue-100");
-            __builder.AddComponentParameter(38, "href", "signup");
-            __builder.AddAttribute(39, "ChildContent", (RenderFragment)(__builder2 =>
+            builder.AddMarkupContent(32, "\r\n    ");
+            builder.OpenElement(33, "div");
+            builder.AddAttribute(34, "class", "flex items-center");
+            builder.AddMarkupContent(35, "<p class=\"mr-1\">Hast du noch keinen Account &#10140; </p>\r\n        ");
+            builder.OpenComponent<NavLink>(36);
+            builder.AddComponentParameter(37, "class", "text-blue-100");
+            builder.AddComponentParameter(38, "href", "signup");
+            builder.AddAttribute(39, "ChildContent", (RenderFragment)(childBuilder =>
             {
-                __builder2.AddMarkupContent(40, "\r\n            SingUp\r\n        ");
+                childBuilder.AddMarkupContent(40, "\r\n            SingUp\r\n        ");
             }));
-            __builder.CloseComponent();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.CloseComponent();
+            builder.CloseElement();
+            builder.CloseElement();
         }
 
         private string usernameInput = "";
@@ -121,7 +120,7 @@ namespace CyvaTra.Components.Pages
         [Inject]
         private HttpClient Http { get; set; } = null!;
 
-        private async Task FetchNotes()
+        private async Task TryLogin()
         {
 
             loading = true;
@@ -190,4 +189,3 @@ namespace CyvaTra.Components.Pages
         }
     }
 }
-#pragma warning restore 1591
