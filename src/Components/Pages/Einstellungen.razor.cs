@@ -118,361 +118,309 @@ namespace CyvaTra.Components.Pages
         /// Sequence numbers are fixed per source position and are used by Blazor to diff renders.
         /// Keep each one unique and stable when editing rather than renumbering by position.
         /// </summary>
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // The overlay is rendered before the page so it covers it. A click on the backdrop
             // cancels the dialog.
             if (hide)
             {
-                __builder.OpenElement(0, "div");
-                __builder.AddAttribute(1, "class", "fixed w-full h-full top-0 flex justify-center items-center inset-0 bg-black bg-opacity-100 z-50 YesNo");
-                __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(2, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                {
-                    showDeleteDialog();
-                }
-                )));
-                __builder.OpenElement(3, "div");
-                __builder.AddAttribute(4, "class", "bg-white p-6 rounded-lg shadow-xl text-center");
+                builder.OpenElement(0, "div");
+                builder.AddAttribute(1, "class", "fixed w-full h-full top-0 flex justify-center items-center inset-0 bg-black bg-opacity-100 z-50 YesNo");
+                builder.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, showDeleteDialog));
+                builder.OpenElement(3, "div");
+                builder.AddAttribute(4, "class", "bg-white p-6 rounded-lg shadow-xl text-center");
                 // Stops clicks inside the dialog box from reaching the backdrop handler, which
                 // would otherwise close it.
-                Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 5, "onclick", true);
-                __builder.AddMarkupContent(6, "<h2 class=\"text-xl font-bold mb-4\">Willst du die Einstellungen zurücksetzen?</h2>\r\n\r\n            ");
-                __builder.OpenElement(7, "div");
-                __builder.AddAttribute(8, "class", "flex justify-center space-x-4");
-                __builder.OpenElement(9, "button");
-                __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(10, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                {
-                    ResetPreferences();
-                }
-                )));
-                __builder.AddAttribute(11, "class", "text-white px-4 py-2 rounded cursor-pointer mr-4");
-                __builder.AddAttribute(12, "style", "background-color: rgb(239 68 68);");
-                __builder.AddMarkupContent(13, "\r\n                    Ja\r\n                ");
-                __builder.CloseElement();
-                __builder.AddMarkupContent(14, "\r\n                ");
-                __builder.OpenElement(15, "button");
-                __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(16, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                {
-                    showDeleteDialog();
-                }
-                )));
-                __builder.AddAttribute(17, "class", "text-white px-4 py-2 rounded cursor-pointer");
-                __builder.AddAttribute(18, "style", "background-color: rgb(34 197 94);");
-                __builder.AddMarkupContent(19, "\r\n                    Nein\r\n                ");
-                __builder.CloseElement();
-                __builder.CloseElement();
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.AddEventStopPropagationAttribute(5, "onclick", true);
+                builder.AddMarkupContent(6, "<h2 class=\"text-xl font-bold mb-4\">Willst du die Einstellungen zurücksetzen?</h2>\r\n\r\n            ");
+                builder.OpenElement(7, "div");
+                builder.AddAttribute(8, "class", "flex justify-center space-x-4");
+                builder.OpenElement(9, "button");
+                builder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ResetPreferences));
+                builder.AddAttribute(11, "class", "text-white px-4 py-2 rounded cursor-pointer mr-4");
+                builder.AddAttribute(12, "style", "background-color: rgb(239 68 68);");
+                builder.AddMarkupContent(13, "\r\n                    Ja\r\n                ");
+                builder.CloseElement();
+                builder.AddMarkupContent(14, "\r\n                ");
+                builder.OpenElement(15, "button");
+                builder.AddAttribute(16, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, showDeleteDialog));
+                builder.AddAttribute(17, "class", "text-white px-4 py-2 rounded cursor-pointer");
+                builder.AddAttribute(18, "style", "background-color: rgb(34 197 94);");
+                builder.AddMarkupContent(19, "\r\n                    Nein\r\n                ");
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.CloseElement();
             }
-            __builder.OpenElement(20, "div");
-            __builder.AddAttribute(21, "class", "flex flex-col items-center text-white text-arial");
-            __builder.AddAttribute(22, "style", "width: calc(100% - 55px); margin-left: 55px;");
-            __builder.AddMarkupContent(23, "<h1>Settings</h1>\r\n    ");
-            __builder.OpenElement(24, "div");
-            __builder.AddAttribute(25, "class", "flex h-8 items-center mt-3 gap-1");
-            __builder.AddMarkupContent(26, "<p>Nav Hover ein/aus</p>\r\n        ");
-            __builder.OpenElement(27, "label");
-            __builder.AddAttribute(28, "class", "switch");
-            __builder.OpenElement(29, "input");
-            __builder.AddAttribute(30, "type", "checkbox");
-            __builder.AddAttribute(31, "checked", Microsoft.AspNetCore.Components.BindConverter.FormatValue(CheckHover, (global::System.Globalization.CultureInfo)null));
+            builder.OpenElement(20, "div");
+            builder.AddAttribute(21, "class", "flex flex-col items-center text-white text-arial");
+            builder.AddAttribute(22, "style", "width: calc(100% - 55px); margin-left: 55px;");
+            builder.AddMarkupContent(23, "<h1>Settings</h1>\r\n    ");
+            builder.OpenElement(24, "div");
+            builder.AddAttribute(25, "class", "flex h-8 items-center mt-3 gap-1");
+            builder.AddMarkupContent(26, "<p>Nav Hover ein/aus</p>\r\n        ");
+            builder.OpenElement(27, "label");
+            builder.AddAttribute(28, "class", "switch");
+            builder.OpenElement(29, "input");
+            builder.AddAttribute(30, "type", "checkbox");
+            builder.AddAttribute(31, "checked", BindConverter.FormatValue(CheckHover));
             // The binder converts the checkbox change to bool and assigns the property, which
             // stores it at once.
-            __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(32, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object)this, new System.Action<bool>((__value) => CheckHover = __value), CheckHover, (global::System.Globalization.CultureInfo)null));
-            __builder.SetUpdatesAttributeName("checked");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(33, "\r\n            <span class=\"slider round\"></span>");
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.AddMarkupContent(34, " \r\n    ");
-            __builder.OpenElement(35, "div");
-            __builder.AddAttribute(36, "class", "flex h-8 items-center mt-3 gap-1");
-            __builder.AddMarkupContent(37, "<p>Angemeldet bleiben, beim Neustart</p>\r\n        ");
-            __builder.OpenElement(38, "label");
-            __builder.AddAttribute(39, "class", "switch");
-            __builder.OpenElement(40, "input");
-            __builder.AddAttribute(41, "type", "checkbox");
-            __builder.AddAttribute(42, "checked", Microsoft.AspNetCore.Components.BindConverter.FormatValue(CheckAB, (global::System.Globalization.CultureInfo)null));
-            __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(43, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object)this, new System.Action<bool>((__value) => CheckAB = __value), CheckAB, (global::System.Globalization.CultureInfo)null));
-            __builder.SetUpdatesAttributeName("checked");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(44, "\r\n            <span class=\"slider round\"></span>");
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.AddMarkupContent(45, "\r\n    ");
-            __builder.OpenElement(46, "div");
-            __builder.AddAttribute(47, "class", "flex h-8 items-center mt-3 gap-1");
-            __builder.AddMarkupContent(48, "<p>Kurznotizen auf der Home Seite anzeigen</p>\r\n        ");
-            __builder.OpenElement(49, "label");
-            __builder.AddAttribute(50, "class", "switch");
-            __builder.OpenElement(51, "input");
-            __builder.AddAttribute(52, "type", "checkbox");
-            __builder.AddAttribute(53, "checked", Microsoft.AspNetCore.Components.BindConverter.FormatValue(CheckShortNotesHome, (global::System.Globalization.CultureInfo)null));
-            __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(54, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object)this, new System.Action<bool>((__value) => CheckShortNotesHome = __value), CheckShortNotesHome, (global::System.Globalization.CultureInfo)null));
-            __builder.SetUpdatesAttributeName("checked");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(55, "\r\n            <span class=\"slider round\"></span>");
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.AddMarkupContent(56, "\r\n\r\n    ");
-            __builder.OpenElement(57, "div");
-            __builder.AddAttribute(58, "class", "flex flex-col h-8 items-center mt-3 mb-12");
-            __builder.AddMarkupContent(59, "<p class=\"mb-0\">Thema auf der Homeseite anzeigen</p>\r\n        ");
-            __builder.OpenElement(60, "select");
-            __builder.AddAttribute(61, "id", "selectOption");
+            builder.AddAttribute(32, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => CheckHover = value, CheckHover));
+            builder.SetUpdatesAttributeName("checked");
+            builder.CloseElement();
+            builder.AddMarkupContent(33, "\r\n            <span class=\"slider round\"></span>");
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.AddMarkupContent(34, " \r\n    ");
+            builder.OpenElement(35, "div");
+            builder.AddAttribute(36, "class", "flex h-8 items-center mt-3 gap-1");
+            builder.AddMarkupContent(37, "<p>Angemeldet bleiben, beim Neustart</p>\r\n        ");
+            builder.OpenElement(38, "label");
+            builder.AddAttribute(39, "class", "switch");
+            builder.OpenElement(40, "input");
+            builder.AddAttribute(41, "type", "checkbox");
+            builder.AddAttribute(42, "checked", BindConverter.FormatValue(CheckAB));
+            builder.AddAttribute(43, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => CheckAB = value, CheckAB));
+            builder.SetUpdatesAttributeName("checked");
+            builder.CloseElement();
+            builder.AddMarkupContent(44, "\r\n            <span class=\"slider round\"></span>");
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.AddMarkupContent(45, "\r\n    ");
+            builder.OpenElement(46, "div");
+            builder.AddAttribute(47, "class", "flex h-8 items-center mt-3 gap-1");
+            builder.AddMarkupContent(48, "<p>Kurznotizen auf der Home Seite anzeigen</p>\r\n        ");
+            builder.OpenElement(49, "label");
+            builder.AddAttribute(50, "class", "switch");
+            builder.OpenElement(51, "input");
+            builder.AddAttribute(52, "type", "checkbox");
+            builder.AddAttribute(53, "checked", BindConverter.FormatValue(CheckShortNotesHome));
+            builder.AddAttribute(54, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => CheckShortNotesHome = value, CheckShortNotesHome));
+            builder.SetUpdatesAttributeName("checked");
+            builder.CloseElement();
+            builder.AddMarkupContent(55, "\r\n            <span class=\"slider round\"></span>");
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.AddMarkupContent(56, "\r\n\r\n    ");
+            builder.OpenElement(57, "div");
+            builder.AddAttribute(58, "class", "flex flex-col h-8 items-center mt-3 mb-12");
+            builder.AddMarkupContent(59, "<p class=\"mb-0\">Thema auf der Homeseite anzeigen</p>\r\n        ");
+            builder.OpenElement(60, "select");
+            builder.AddAttribute(61, "id", "selectOption");
             // The topic is saved on oninput through SelectChange, and onchange also assigns Thema
             // through the binder. Both end with the same value.
-            __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(62, "oninput", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>((object)this, new System.Action<Microsoft.AspNetCore.Components.ChangeEventArgs>(SelectChange)));
-            __builder.AddAttribute(63, "class", "p-2 h-fit rounded-md w-full");
-            __builder.AddAttribute(64, "value", Microsoft.AspNetCore.Components.BindConverter.FormatValue(Thema, (global::System.Globalization.CultureInfo)null));
-            __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(65, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object)this, new System.Action<string>((__value) => Thema = __value), Thema, (global::System.Globalization.CultureInfo)null));
-            __builder.SetUpdatesAttributeName("value");
+            builder.AddAttribute(62, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, SelectChange));
+            builder.AddAttribute(63, "class", "p-2 h-fit rounded-md w-full");
+            builder.AddAttribute(64, "value", BindConverter.FormatValue(Thema));
+            builder.AddAttribute(65, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => Thema = value, Thema));
+            builder.SetUpdatesAttributeName("value");
             // The empty, disabled option is the placeholder that matches an empty stored topic.
-            __builder.OpenElement(66, "option");
-            __builder.AddAttribute(67, "value");
-            __builder.AddAttribute(68, "disabled");
-            __builder.AddContent(69, "Thema");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(70, "\r\n            ");
-            __builder.OpenElement(71, "option");
-            __builder.AddAttribute(72, "value", "Alle");
-            __builder.AddContent(73, "Alle");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(74, "\r\n            ");
-            __builder.OpenElement(75, "option");
-            __builder.AddAttribute(76, "value", "Einfach eine Notiz");
-            __builder.AddContent(77, "Einfach eine Notiz");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(78, "\r\n            ");
-            __builder.OpenElement(79, "option");
-            __builder.AddAttribute(80, "value", "Wichtig");
-            __builder.AddContent(81, "Wichtig");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(82, "\r\n            ");
-            __builder.OpenElement(83, "option");
-            __builder.AddAttribute(84, "value", "Info");
-            __builder.AddContent(85, "Info");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(86, "\r\n            ");
-            __builder.OpenElement(87, "option");
-            __builder.AddAttribute(88, "value", "Termin");
-            __builder.AddContent(89, "Termin");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(90, "\r\n            ");
-            __builder.OpenElement(91, "option");
-            __builder.AddAttribute(92, "value", "Merken");
-            __builder.AddContent(93, "Merken");
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.OpenElement(66, "option");
+            builder.AddAttribute(67, "value");
+            builder.AddAttribute(68, "disabled");
+            builder.AddContent(69, "Thema");
+            builder.CloseElement();
+            builder.AddMarkupContent(70, "\r\n            ");
+            builder.OpenElement(71, "option");
+            builder.AddAttribute(72, "value", "Alle");
+            builder.AddContent(73, "Alle");
+            builder.CloseElement();
+            builder.AddMarkupContent(74, "\r\n            ");
+            builder.OpenElement(75, "option");
+            builder.AddAttribute(76, "value", "Einfach eine Notiz");
+            builder.AddContent(77, "Einfach eine Notiz");
+            builder.CloseElement();
+            builder.AddMarkupContent(78, "\r\n            ");
+            builder.OpenElement(79, "option");
+            builder.AddAttribute(80, "value", "Wichtig");
+            builder.AddContent(81, "Wichtig");
+            builder.CloseElement();
+            builder.AddMarkupContent(82, "\r\n            ");
+            builder.OpenElement(83, "option");
+            builder.AddAttribute(84, "value", "Info");
+            builder.AddContent(85, "Info");
+            builder.CloseElement();
+            builder.AddMarkupContent(86, "\r\n            ");
+            builder.OpenElement(87, "option");
+            builder.AddAttribute(88, "value", "Termin");
+            builder.AddContent(89, "Termin");
+            builder.CloseElement();
+            builder.AddMarkupContent(90, "\r\n            ");
+            builder.OpenElement(91, "option");
+            builder.AddAttribute(92, "value", "Merken");
+            builder.AddContent(93, "Merken");
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
             if (!isMobile)
             {
-                __builder.OpenElement(94, "div");
-                __builder.AddAttribute(95, "class", "w-full flex flex-wrap justify-center items-center mt-4 group-hotkeys cursor-pointer");
-                __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(96, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                {
-                    showHotkeySettings = !showHotkeySettings;
-                }
-                )));
-                __builder.AddMarkupContent(97, "<p class=\"child-hotkeys m-0 p-0 mr-1\">Hotkeys:</p>\r\n            ");
-                __builder.AddMarkupContent(98, "<p class=\"child-hotkeys  m-0 p-0 mr-2\"> (Veränderungne werden beim Wechseln der Seite Aktiv)</p>\r\n            ");
-                __builder.OpenElement(99, "span");
-                __builder.AddAttribute(100, "class", "child-hotkeys");
-                __builder.AddContent(101, showHotkeySettings ? "▲" : "▼");
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(94, "div");
+                builder.AddAttribute(95, "class", "w-full flex flex-wrap justify-center items-center mt-4 group-hotkeys cursor-pointer");
+                builder.AddAttribute(96, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => showHotkeySettings = !showHotkeySettings));
+                builder.AddMarkupContent(97, "<p class=\"child-hotkeys m-0 p-0 mr-1\">Hotkeys:</p>\r\n            ");
+                builder.AddMarkupContent(98, "<p class=\"child-hotkeys  m-0 p-0 mr-2\"> (Veränderungne werden beim Wechseln der Seite Aktiv)</p>\r\n            ");
+                builder.OpenElement(99, "span");
+                builder.AddAttribute(100, "class", "child-hotkeys");
+                builder.AddContent(101, showHotkeySettings ? "▲" : "▼");
+                builder.CloseElement();
+                builder.CloseElement();
                 // The editor is shown only while expanded. Recorded keys still reach UpdateMessage
                 // when it is collapsed, but they change nothing while active is 0.
                 if (showHotkeySettings)
                 {
-                    __builder.OpenElement(102, "div");
-                    __builder.AddAttribute(103, "class", "flex flex-col m-0 p-0 mt-4");
-                    __builder.OpenElement(104, "div");
-                    __builder.AddAttribute(105, "class", "flex items-center h-6 my-2 mt-6");
-                    __builder.AddMarkupContent(106, "<p class=\"mr-2\">Neue Notiz:</p>\r\n                    ");
-                    __builder.OpenElement(107, "p");
-                    __builder.AddAttribute(108, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
-                    __builder.AddContent(109, hk_n);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(110, "\r\n                    ");
-                    __builder.OpenElement(111, "button");
-                    __builder.AddAttribute(112, "class", "keyboard cursor-pointer");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(113, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                    {
-                        setActive(1);
-                    }
-                    )));
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(114, "\r\n                ");
-                    __builder.OpenElement(115, "div");
-                    __builder.AddAttribute(116, "class", "flex items-center h-6 my-2");
-                    __builder.AddMarkupContent(117, "<p class=\"mr-2\">zu Home wechseln:</p>\r\n                    ");
-                    __builder.OpenElement(118, "p");
-                    __builder.AddAttribute(119, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
-                    __builder.AddContent(120, hk_1);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(121, "\r\n                    ");
-                    __builder.OpenElement(122, "button");
-                    __builder.AddAttribute(123, "class", "keyboard cursor-pointer");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(124, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                    {
-                        setActive(2);
-                    }
-                    )));
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(125, "\r\n                ");
-                    __builder.OpenElement(126, "div");
-                    __builder.AddAttribute(127, "class", "flex items-center h-6 my-2");
-                    __builder.AddMarkupContent(128, "<p class=\"mr-2\">zu Notizen wechseln</p>\r\n                    ");
-                    __builder.OpenElement(129, "p");
-                    __builder.AddAttribute(130, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
-                    __builder.AddContent(131, hk_2);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(132, "\r\n                    ");
-                    __builder.OpenElement(133, "button");
-                    __builder.AddAttribute(134, "class", "keyboard cursor-pointer");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(135, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                    {
-                        setActive(3);
-                    }
-                    )));
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(136, "\r\n                ");
-                    __builder.OpenElement(137, "div");
-                    __builder.AddAttribute(138, "class", "flex items-center h-6 my-2");
-                    __builder.AddMarkupContent(139, "<p class=\"mr-2\">zum Kalender wechseln</p>\r\n                    ");
-                    __builder.OpenElement(140, "p");
-                    __builder.AddAttribute(141, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
-                    __builder.AddContent(142, hk_3);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(143, "\r\n                    ");
-                    __builder.OpenElement(144, "button");
-                    __builder.AddAttribute(145, "class", "keyboard cursor-pointer");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(146, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                    {
-                        setActive(4);
-                    }
-                    )));
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(147, "\r\n                ");
-                    __builder.OpenElement(148, "div");
-                    __builder.AddAttribute(149, "class", "flex items-center h-6 my-2");
-                    __builder.AddMarkupContent(150, "<p class=\"mr-2\">zu den Einstellungen wechseln</p>\r\n                    ");
-                    __builder.OpenElement(151, "p");
-                    __builder.AddAttribute(152, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
-                    __builder.AddContent(153, hk_4);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(154, "\r\n                    ");
-                    __builder.OpenElement(155, "button");
-                    __builder.AddAttribute(156, "class", "keyboard cursor-pointer");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(157, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                    {
-                        setActive(5);
-                    }
-                    )));
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(158, "\r\n                ");
-                    __builder.OpenElement(159, "div");
-                    __builder.AddAttribute(160, "class", "flex items-center h-6 my-2");
-                    __builder.AddMarkupContent(161, "<p class=\"mr-2\">zur Infoseite wechseln</p>\r\n                    ");
-                    __builder.OpenElement(162, "p");
-                    __builder.AddAttribute(163, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
-                    __builder.AddContent(164, hk_5);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(165, "\r\n                    ");
-                    __builder.OpenElement(166, "button");
-                    __builder.AddAttribute(167, "class", "keyboard cursor-pointer");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(168, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                    {
-                        setActive(6);
-                    }
-                    )));
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(169, "\r\n                ");
-                    __builder.OpenElement(170, "div");
-                    __builder.AddAttribute(171, "class", "flex items-center h-6 my-2");
-                    __builder.AddMarkupContent(172, "<p class=\"mr-2\">zu den FAQ wechseln</p>\r\n                    ");
-                    __builder.OpenElement(173, "p");
-                    __builder.AddAttribute(174, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
-                    __builder.AddContent(175, hk_6);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(176, "\r\n                    ");
-                    __builder.OpenElement(177, "button");
-                    __builder.AddAttribute(178, "class", "keyboard cursor-pointer");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(179, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                    {
-                        setActive(7);
-                    }
-                    )));
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(180, "\r\n                ");
-                    __builder.OpenElement(181, "div");
-                    __builder.AddAttribute(182, "class", "flex items-center h-6 my-2");
-                    __builder.AddMarkupContent(183, "<p class=\"mr-2\">zum Login wechseln</p>\r\n                    ");
-                    __builder.OpenElement(184, "p");
-                    __builder.AddAttribute(185, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
-                    __builder.AddContent(186, hk_7);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(187, "\r\n                    ");
-                    __builder.OpenElement(188, "button");
-                    __builder.AddAttribute(189, "class", "keyboard cursor-pointer");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(190, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                    {
-                        setActive(8);
-                    }
-                    )));
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(191, "\r\n                ");
-                    __builder.OpenElement(192, "div");
-                    __builder.AddAttribute(193, "class", "flex items-center h-6 my-2");
-                    __builder.AddMarkupContent(194, "<p class=\"mr-2\">Kurznotiz erstellen</p> \r\n                    ");
-                    __builder.OpenElement(195, "p");
-                    __builder.AddAttribute(196, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
-                    __builder.AddContent(197, sh_s);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(198, "\r\n                    ");
-                    __builder.OpenElement(199, "button");
-                    __builder.AddAttribute(200, "class", "keyboard cursor-pointer");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(201, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() =>
-                    {
-                        setActive(9);
-                    }
-                    )));
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(202, "\r\n                ");
-                    __builder.OpenElement(203, "div");
-                    __builder.AddAttribute(204, "class", "flex");
-                    __builder.OpenElement(205, "button");
-                    __builder.AddAttribute(206, "class", "bg-Text-Hell text-Text-Dunkel py-2 w-32 rounded-md mr-3");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(207, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(hk_Active_ChangeState)));
-                    __builder.AddContent(208, "Save Hotkeys");
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(209, "\r\n                    ");
-                    __builder.OpenElement(210, "button");
-                    __builder.AddAttribute(211, "class", "bg-Text-Hell text-Text-Dunkel py-2 w-48 rounded-md");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(212, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(reset)));
-                    __builder.AddMarkupContent(213, "Hotkey zurücksetzen");
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.OpenElement(102, "div");
+                    builder.AddAttribute(103, "class", "flex flex-col m-0 p-0 mt-4");
+                    builder.OpenElement(104, "div");
+                    builder.AddAttribute(105, "class", "flex items-center h-6 my-2 mt-6");
+                    builder.AddMarkupContent(106, "<p class=\"mr-2\">Neue Notiz:</p>\r\n                    ");
+                    builder.OpenElement(107, "p");
+                    builder.AddAttribute(108, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
+                    builder.AddContent(109, hk_n);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(110, "\r\n                    ");
+                    builder.OpenElement(111, "button");
+                    builder.AddAttribute(112, "class", "keyboard cursor-pointer");
+                    builder.AddAttribute(113, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => setActive(1)));
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.AddMarkupContent(114, "\r\n                ");
+                    builder.OpenElement(115, "div");
+                    builder.AddAttribute(116, "class", "flex items-center h-6 my-2");
+                    builder.AddMarkupContent(117, "<p class=\"mr-2\">zu Home wechseln:</p>\r\n                    ");
+                    builder.OpenElement(118, "p");
+                    builder.AddAttribute(119, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
+                    builder.AddContent(120, hk_1);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(121, "\r\n                    ");
+                    builder.OpenElement(122, "button");
+                    builder.AddAttribute(123, "class", "keyboard cursor-pointer");
+                    builder.AddAttribute(124, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => setActive(2)));
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.AddMarkupContent(125, "\r\n                ");
+                    builder.OpenElement(126, "div");
+                    builder.AddAttribute(127, "class", "flex items-center h-6 my-2");
+                    builder.AddMarkupContent(128, "<p class=\"mr-2\">zu Notizen wechseln</p>\r\n                    ");
+                    builder.OpenElement(129, "p");
+                    builder.AddAttribute(130, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
+                    builder.AddContent(131, hk_2);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(132, "\r\n                    ");
+                    builder.OpenElement(133, "button");
+                    builder.AddAttribute(134, "class", "keyboard cursor-pointer");
+                    builder.AddAttribute(135, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => setActive(3)));
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.AddMarkupContent(136, "\r\n                ");
+                    builder.OpenElement(137, "div");
+                    builder.AddAttribute(138, "class", "flex items-center h-6 my-2");
+                    builder.AddMarkupContent(139, "<p class=\"mr-2\">zum Kalender wechseln</p>\r\n                    ");
+                    builder.OpenElement(140, "p");
+                    builder.AddAttribute(141, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
+                    builder.AddContent(142, hk_3);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(143, "\r\n                    ");
+                    builder.OpenElement(144, "button");
+                    builder.AddAttribute(145, "class", "keyboard cursor-pointer");
+                    builder.AddAttribute(146, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => setActive(4)));
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.AddMarkupContent(147, "\r\n                ");
+                    builder.OpenElement(148, "div");
+                    builder.AddAttribute(149, "class", "flex items-center h-6 my-2");
+                    builder.AddMarkupContent(150, "<p class=\"mr-2\">zu den Einstellungen wechseln</p>\r\n                    ");
+                    builder.OpenElement(151, "p");
+                    builder.AddAttribute(152, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
+                    builder.AddContent(153, hk_4);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(154, "\r\n                    ");
+                    builder.OpenElement(155, "button");
+                    builder.AddAttribute(156, "class", "keyboard cursor-pointer");
+                    builder.AddAttribute(157, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => setActive(5)));
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.AddMarkupContent(158, "\r\n                ");
+                    builder.OpenElement(159, "div");
+                    builder.AddAttribute(160, "class", "flex items-center h-6 my-2");
+                    builder.AddMarkupContent(161, "<p class=\"mr-2\">zur Infoseite wechseln</p>\r\n                    ");
+                    builder.OpenElement(162, "p");
+                    builder.AddAttribute(163, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
+                    builder.AddContent(164, hk_5);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(165, "\r\n                    ");
+                    builder.OpenElement(166, "button");
+                    builder.AddAttribute(167, "class", "keyboard cursor-pointer");
+                    builder.AddAttribute(168, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => setActive(6)));
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.AddMarkupContent(169, "\r\n                ");
+                    builder.OpenElement(170, "div");
+                    builder.AddAttribute(171, "class", "flex items-center h-6 my-2");
+                    builder.AddMarkupContent(172, "<p class=\"mr-2\">zu den FAQ wechseln</p>\r\n                    ");
+                    builder.OpenElement(173, "p");
+                    builder.AddAttribute(174, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
+                    builder.AddContent(175, hk_6);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(176, "\r\n                    ");
+                    builder.OpenElement(177, "button");
+                    builder.AddAttribute(178, "class", "keyboard cursor-pointer");
+                    builder.AddAttribute(179, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => setActive(7)));
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.AddMarkupContent(180, "\r\n                ");
+                    builder.OpenElement(181, "div");
+                    builder.AddAttribute(182, "class", "flex items-center h-6 my-2");
+                    builder.AddMarkupContent(183, "<p class=\"mr-2\">zum Login wechseln</p>\r\n                    ");
+                    builder.OpenElement(184, "p");
+                    builder.AddAttribute(185, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
+                    builder.AddContent(186, hk_7);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(187, "\r\n                    ");
+                    builder.OpenElement(188, "button");
+                    builder.AddAttribute(189, "class", "keyboard cursor-pointer");
+                    builder.AddAttribute(190, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => setActive(8)));
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.AddMarkupContent(191, "\r\n                ");
+                    builder.OpenElement(192, "div");
+                    builder.AddAttribute(193, "class", "flex items-center h-6 my-2");
+                    builder.AddMarkupContent(194, "<p class=\"mr-2\">Kurznotiz erstellen</p> \r\n                    ");
+                    builder.OpenElement(195, "p");
+                    builder.AddAttribute(196, "class", "p-1 bg-Text-Hell text-Text-Dunkel rounded-md");
+                    builder.AddContent(197, sh_s);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(198, "\r\n                    ");
+                    builder.OpenElement(199, "button");
+                    builder.AddAttribute(200, "class", "keyboard cursor-pointer");
+                    builder.AddAttribute(201, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => setActive(9)));
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.AddMarkupContent(202, "\r\n                ");
+                    builder.OpenElement(203, "div");
+                    builder.AddAttribute(204, "class", "flex");
+                    builder.OpenElement(205, "button");
+                    builder.AddAttribute(206, "class", "bg-Text-Hell text-Text-Dunkel py-2 w-32 rounded-md mr-3");
+                    builder.AddAttribute(207, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, hk_Active_ChangeState));
+                    builder.AddContent(208, "Save Hotkeys");
+                    builder.CloseElement();
+                    builder.AddMarkupContent(209, "\r\n                    ");
+                    builder.OpenElement(210, "button");
+                    builder.AddAttribute(211, "class", "bg-Text-Hell text-Text-Dunkel py-2 w-48 rounded-md");
+                    builder.AddAttribute(212, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, reset));
+                    builder.AddMarkupContent(213, "Hotkey zurücksetzen");
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.CloseElement();
                 }
             }
-            __builder.AddMarkupContent(214, "<a href=\"https://notes-profile.example/profile\" class=\"my-6 link flex items-center group\">\r\n        Profileinstellungen \r\n        <span class=\"extern\"></span></a>\r\n    ");
-            __builder.OpenElement(215, "p");
-            __builder.AddAttribute(216, "class", "cursor-pointer reset");
-            __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(217, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(showDeleteDialog)));
-            __builder.AddMarkupContent(218, "Alle Einstellungen zurücksetzen (Dabei gehen auch alle gespeicherten änderungen verloren; Notizen bleiben bestehen)");
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.AddMarkupContent(214, "<a href=\"https://notes-profile.example/profile\" class=\"my-6 link flex items-center group\">\r\n        Profileinstellungen \r\n        <span class=\"extern\"></span></a>\r\n    ");
+            builder.OpenElement(215, "p");
+            builder.AddAttribute(216, "class", "cursor-pointer reset");
+            builder.AddAttribute(217, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, showDeleteDialog));
+            builder.AddMarkupContent(218, "Alle Einstellungen zurücksetzen (Dabei gehen auch alle gespeicherten änderungen verloren; Notizen bleiben bestehen)");
+            builder.CloseElement();
+            builder.CloseElement();
         }
         /// <summary>
         /// Hotkey settings are hidden on Android and iOS. All other platforms count as desktop.
