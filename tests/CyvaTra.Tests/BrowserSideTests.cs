@@ -75,7 +75,7 @@ public class BrowserSideTests : PageTest
         Assert.Equal(("Milch", DateTime.Today), (shortNote.Title, shortNote.DateTime));
         // Enter in the field submits the form.
         await PressKey("x");
-        layout.WaitForElement("input[maxlength='100']").Input("Brot");
+        await layout.WaitForElement("input[maxlength='100']").InputAsync("Brot");
         await layout.Find("form").SubmitAsync();
         Assert.Equal(2, (await Database.ShortGetNotesAsync()).Count);
         await Database.ShortDeleteNoteAsync((await Database.ShortGetNotesAsync())[1]);
@@ -185,11 +185,11 @@ public class BrowserSideTests : PageTest
         Assert.Contains("Schirm", calendar.Find("div.shortNotes").TextContent);
 
         calendar.Find("span.btn1").Click();
-        calendar.WaitForElement("input[maxlength='100']").Input("Brief");
+        await calendar.WaitForElement("input[maxlength='100']").InputAsync("Brief");
         await calendar.Find("form button.btn1").ClickAsync(new());
         Assert.Contains(await Database.ShortGetNotesAsync(), n => n.Title == "Brief" && n.DateTime == day);
         calendar.Find("span.btn1").Click();
-        calendar.WaitForElement("input[maxlength='100']").Input("Karte");
+        await calendar.WaitForElement("input[maxlength='100']").InputAsync("Karte");
         await calendar.Find("form").SubmitAsync();
         Assert.Contains(await Database.ShortGetNotesAsync(), n => n.Title == "Karte" && n.DateTime == day);
         await Database.ShortDeleteNoteAsync((await Database.ShortGetNotesAsync()).Last());

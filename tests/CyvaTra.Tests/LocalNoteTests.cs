@@ -90,7 +90,7 @@ public class LocalNoteTests : PageTest
         Assert.Null((await Database.GetNoteAsync(note.Id)).Date);
 
         var edit = Render<NotizenEditLocal>(p => p.Add(e => e.Id, note.Id));
-        edit.WaitForElement("input[type=checkbox]").Input(new ChangeEventArgs { Value = true });
+        await edit.WaitForElement("input[type=checkbox]").InputAsync(new ChangeEventArgs { Value = true });
         edit.Find("input[type=text]").Input("Wocheneinkauf");
         edit.Find("textarea").Input("Brot");
         edit.Find("input[type=color]").Input("#123456");
@@ -108,7 +108,7 @@ public class LocalNoteTests : PageTest
     {
         var note = await SaveNote();
         var first = Render<NotizenEditLocal>(p => p.Add(e => e.Id, note.Id));
-        first.WaitForElement("input[type=text]").Input("Entwurf");
+        await first.WaitForElement("input[type=text]").InputAsync("Entwurf");
         first.Find("input[type=checkbox]").Input(new ChangeEventArgs { Value = true });
         first.Find("input[type=date]").Input("");
 

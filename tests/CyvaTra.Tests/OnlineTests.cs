@@ -333,7 +333,7 @@ public class OnlineTests : PageTest
         var note = await AddOnlineNote(id, "Alt", "Info", "2026-12-24T00:00:00");
 
         var edit = Render<NotizenEdit>(p => p.Add(e => e.Id, note));
-        edit.WaitForElement("input[type=text]").Input("Neu");
+        await edit.WaitForElement("input[type=text]").InputAsync("Neu");
         edit.Find("textarea").Input("Geändert");
         edit.Find("input[type=date]").Input("");
         await edit.Find("button.btn1").ClickAsync(new());
@@ -353,7 +353,7 @@ public class OnlineTests : PageTest
         var note = await AddOnlineNote(id, "Termin", "Termin", "2026-12-24T00:00:00");
 
         var edit = Render<NotizenEdit>(p => p.Add(e => e.Id, note));
-        edit.WaitForElement("input[type=checkbox]").Input(new ChangeEventArgs { Value = false });
+        await edit.WaitForElement("input[type=checkbox]").InputAsync(new ChangeEventArgs { Value = false });
         await edit.Find("button.btn1").ClickAsync(new());
 
         Assert.Equal(JsonValueKind.Null, Assert.Single(await OnlineNotes(id)).GetProperty("date").ValueKind);
