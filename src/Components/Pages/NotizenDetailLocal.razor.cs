@@ -311,12 +311,12 @@ namespace CyvaTra.Components.Pages
                 var request = new HttpRequestMessage(HttpMethod.Post, "api/ZalmeVel/CyvaTra/addNote");
                 // The body is plain JSON from System.Text.Json, so property names keep the case
                 // written above.
-                request.Content = (System.Net.Http.HttpContent)new StringContent(JsonSerializer.Serialize(newNote));
+                request.Content = new StringContent(JsonSerializer.Serialize(newNote));
 
                 if (note.Date != null)
                 {
                     request = new HttpRequestMessage(HttpMethod.Post, "api/ZalmeVel/CyvaTra/addNote/withDate");
-                    request.Content = (System.Net.Http.HttpContent)new StringContent(JsonSerializer.Serialize(newNote));
+                    request.Content = new StringContent(JsonSerializer.Serialize(newNote));
                 }
 
                 // StringContent defaults to text/plain, so the media type is overridden to JSON

@@ -75,8 +75,8 @@ namespace CyvaTra.Components.Pages
             builder.AddAttribute(12, "class", "mr-2 ml-0 p-1 rounded-md h-10");
             builder.AddAttribute(13, "style", "width: 100%");
             builder.AddAttribute(14, "placeholder", "#fff");
-            builder.AddAttribute(15, "value", BindConverter.FormatValue(note.Color, (CultureInfo)null));
-            builder.AddAttribute(16, "onchange", EventCallback.Factory.CreateBinder(this, value => note.Color = value, note.Color, (CultureInfo)null));
+            builder.AddAttribute(15, "value", BindConverter.FormatValue(note.Color));
+            builder.AddAttribute(16, "onchange", EventCallback.Factory.CreateBinder(this, value => note.Color = value, note.Color));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
             builder.CloseElement();
@@ -89,8 +89,8 @@ namespace CyvaTra.Components.Pages
             builder.AddAttribute(22, "id", "selectOption");
             builder.AddAttribute(23, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, SelectChange));
             builder.AddAttribute(24, "class", "p-2 h-10 rounded-md w-full");
-            builder.AddAttribute(25, "value", BindConverter.FormatValue(note.Topic, (CultureInfo)null));
-            builder.AddAttribute(26, "onchange", EventCallback.Factory.CreateBinder(this, value => note.Topic = value, note.Topic, (CultureInfo)null));
+            builder.AddAttribute(25, "value", BindConverter.FormatValue(note.Topic));
+            builder.AddAttribute(26, "onchange", EventCallback.Factory.CreateBinder(this, value => note.Topic = value, note.Topic));
             builder.SetUpdatesAttributeName("value");
             builder.OpenElement(27, "option");
             // Empty, disabled first option shows as the prompt when Topic matches none of the
@@ -122,8 +122,8 @@ namespace CyvaTra.Components.Pages
             builder.AddAttribute(58, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, ShowDateChange));
             builder.AddAttribute(59, "type", "checkbox");
             builder.AddAttribute(60, "class", "h-5 w-5");
-            builder.AddAttribute(61, "checked", BindConverter.FormatValue(showDate, (CultureInfo)null));
-            builder.AddAttribute(62, "onchange", EventCallback.Factory.CreateBinder(this, value => showDate = value, showDate, (CultureInfo)null));
+            builder.AddAttribute(61, "checked", BindConverter.FormatValue(showDate));
+            builder.AddAttribute(62, "onchange", EventCallback.Factory.CreateBinder(this, value => showDate = value, showDate));
             builder.SetUpdatesAttributeName("checked");
             builder.CloseElement();
             builder.CloseElement();
@@ -164,8 +164,8 @@ namespace CyvaTra.Components.Pages
             // maxlength caps typing at 70 characters, so the counter beside the label never
             // exceeds 70.
             builder.AddAttribute(85, "maxlength", "70");
-            builder.AddAttribute(86, "value", BindConverter.FormatValue(note.Title, (CultureInfo)null));
-            builder.AddAttribute(87, "onchange", EventCallback.Factory.CreateBinder(this, value => note.Title = value, note.Title, (CultureInfo)null));
+            builder.AddAttribute(86, "value", BindConverter.FormatValue(note.Title));
+            builder.AddAttribute(87, "onchange", EventCallback.Factory.CreateBinder(this, value => note.Title = value, note.Title));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
             builder.AddMarkupContent(88, "\r\n        ");
@@ -195,8 +195,8 @@ namespace CyvaTra.Components.Pages
             builder.AddAttribute(107, "style", "border: 5px solid " + NotizMessageColor);
             builder.AddAttribute(108, "maxlength", "500");
             builder.AddAttribute(109, "rows", "10");
-            builder.AddAttribute(110, "value", BindConverter.FormatValue(note.Notiz, (CultureInfo)null));
-            builder.AddAttribute(111, "onchange", EventCallback.Factory.CreateBinder(this, value => note.Notiz = value, note.Notiz, (CultureInfo)null));
+            builder.AddAttribute(110, "value", BindConverter.FormatValue(note.Notiz));
+            builder.AddAttribute(111, "onchange", EventCallback.Factory.CreateBinder(this, value => note.Notiz = value, note.Notiz));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
             builder.AddMarkupContent(112, "\r\n        ");
