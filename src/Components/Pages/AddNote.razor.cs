@@ -75,8 +75,8 @@ namespace CyvaTra.Components.Pages
         private bool TitleIsOk;
         private bool NotizIsOk;
 
-        private int anzWordsTitel;
-        private int anzWordsNote;
+        private int titleLength;
+        private int noteLength;
 
         private bool isMobile;
 
@@ -205,7 +205,7 @@ namespace CyvaTra.Components.Pages
             builder.AddAttribute(83, "style", "margin-bottom: -12px;");
             builder.AddMarkupContent(84, "<p>Titel:</p>\r\n        ");
             builder.OpenElement(85, "p");
-            builder.AddContent(86, anzWordsTitel);
+            builder.AddContent(86, titleLength);
             builder.AddContent(87, " / 70");
             builder.CloseElement();
             builder.CloseElement();
@@ -238,7 +238,7 @@ namespace CyvaTra.Components.Pages
             builder.AddAttribute(107, "style", "margin-bottom: -12px;");
             builder.AddMarkupContent(108, "<p>Notiz:</p>\r\n        ");
             builder.OpenElement(109, "p");
-            builder.AddContent(110, anzWordsNote);
+            builder.AddContent(110, noteLength);
             builder.AddContent(111, " / 500");
             builder.CloseElement();
             builder.CloseElement();
@@ -303,8 +303,8 @@ namespace CyvaTra.Components.Pages
             isMobile = DeviceInfo.Platform == DevicePlatform.Android || DeviceInfo.Platform == DevicePlatform.iOS;
 
             // The counters start at the lengths of a restored draft.
-            anzWordsTitel = Title.Length;
-            anzWordsNote = Notiz.Length;
+            titleLength = Title.Length;
+            noteLength = Notiz.Length;
 
             if (Title.TrimStart() == "")
             {
@@ -374,7 +374,7 @@ namespace CyvaTra.Components.Pages
             Title = e.Value?.ToString();
             Preferences.Set("AddNote-Title", Title);
             // The counter shows characters, not words, against the maxlength of 70 on the input.
-            anzWordsTitel = Title.Length;
+            titleLength = Title.Length;
 
             if (Title.TrimStart() == "")
             {
@@ -396,7 +396,7 @@ namespace CyvaTra.Components.Pages
         {
             Notiz = e.Value?.ToString();
             Preferences.Set("AddNote-Note", Notiz);
-            anzWordsNote = Notiz.Length;
+            noteLength = Notiz.Length;
 
             if (Notiz.TrimStart() == "")
             {
@@ -473,16 +473,16 @@ namespace CyvaTra.Components.Pages
                     if (saveOnline && userId != 0) //Online
                     { 
                         if(showDate == false)//Notiz ohne Datum eintragen
-                            await FetchNotes();
+                            await SaveOnline();
                         else
-                            await FetchNotesWithDate();//Notiz mit Datum eintragen
+                            await SaveOnlineWithDate();//Notiz mit Datum eintragen
                     }
                     else //Lokal
                     { 
                         if(showDate == false)
-                            await FetchNotesLocal();
+                            await SaveLocal();
                         else
-                            await FetchNotesWithDateLocal();
+                            await SaveLocalWithDate();
                     }
                 }
 
@@ -503,7 +503,7 @@ namespace CyvaTra.Components.Pages
             }
         }
 
-        private async Task FetchNotes()
+        private async Task SaveOnline()
         {
             loading = true;
             // The id is read again from Preferences instead of reusing userId, so a sign-in that
@@ -552,11 +552,11 @@ namespace CyvaTra.Components.Pages
             loading = false;
         }
 
-        private async Task FetchNotesWithDate()
+        private async Task SaveOnlineWithDate()
         {
             loading = true;
             id = Preferences.Get("id", 0);
-            // Same body as FetchNotes plus Datum. System.Text.Json writes it as an ISO 8601
+            // Same body as SaveOnline plus Datum. System.Text.Json writes it as an ISO 8601
             // string, for example 2024-05-03T00:00:00, with no zone because the date input yields
             // an unspecified kind.
             var note = new
@@ -594,7 +594,7 @@ namespace CyvaTra.Components.Pages
 
             loading = false;
         }
-        private async Task FetchNotesLocal()
+        private async Task SaveLocal()
         {
             var n = new Note
             {
@@ -614,9 +614,9 @@ namespace CyvaTra.Components.Pages
             Navigation.NavigateTo("/notizen", forceLoad: false, replace: false);
         }
 
-        private async Task FetchNotesWithDateLocal()
+        private async Task SaveLocalWithDate()
         {
-            // Same fields as FetchNotesLocal plus DateTime and Date. Without them the note has no
+            // Same fields as SaveLocal plus DateTime and Date. Without them the note has no
             // calendar date, and that is the only difference between the two local paths.
             var n = new Note
             {

@@ -30,8 +30,8 @@ namespace CyvaTra.Components.Pages
         private bool loading = false;
         private int idUser;
         private bool showDate = true;
-        private int anzWordsTitel = 0;
-        private int anzWordsNote = 0;
+        private int titleLength = 0;
+        private int noteLength = 0;
         private bool isMobile;
         private bool isKeyboardOpen = false;
 
@@ -166,7 +166,7 @@ namespace CyvaTra.Components.Pages
             builder.AddAttribute(72, "style", " margin-bottom: -12px;");
             builder.AddMarkupContent(73, "<p>Titel:</p>\r\n            ");
             builder.OpenElement(74, "p");
-            builder.AddContent(75, anzWordsTitel);
+            builder.AddContent(75, titleLength);
             builder.AddContent(76, " / 70");
             builder.CloseElement();
             builder.CloseElement();
@@ -199,7 +199,7 @@ namespace CyvaTra.Components.Pages
             builder.AddAttribute(96, "style", "margin-bottom: -12px;");
             builder.AddMarkupContent(97, "<p>Notiz:</p>\r\n            ");
             builder.OpenElement(98, "p");
-            builder.AddContent(99, anzWordsNote);
+            builder.AddContent(99, noteLength);
             builder.AddContent(100, " / 500");
             builder.CloseElement();
             builder.CloseElement();
@@ -287,8 +287,8 @@ namespace CyvaTra.Components.Pages
             // Without a stored choice the date section is open only for a note that has a date.
             showDate = Preferences.Get(note.Id + "EditNote-ShowDate", !string.IsNullOrEmpty(note.Date));
             // The counters are taken after the draft overlay, so they match the fields.
-            anzWordsTitel = note.Title.Length;
-            anzWordsNote = note.Note.Length;
+            titleLength = note.Title.Length;
+            noteLength = note.Note.Length;
         }
 
         private async Task ResetChanges()
@@ -326,7 +326,7 @@ namespace CyvaTra.Components.Pages
         private void CheckTitle(ChangeEventArgs e)
         {
             note.Title = e.Value?.ToString();
-            anzWordsTitel = note.Title.Length;
+            titleLength = note.Title.Length;
             // TrimStart alone is enough to detect an all-whitespace string.
             if (note.Title.TrimStart() == "")
             {
@@ -349,7 +349,7 @@ namespace CyvaTra.Components.Pages
         private void CheckNotiz(ChangeEventArgs e)
         {
             note.Note = e.Value?.ToString();
-            anzWordsNote = note.Note.Length;
+            noteLength = note.Note.Length;
             if (note.Note.TrimStart() == "")
             {
                 NotizMessage = "Notiz darf nicht leer sein";

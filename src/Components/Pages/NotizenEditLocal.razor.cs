@@ -31,8 +31,8 @@ namespace CyvaTra.Components.Pages
         [Parameter] public int Id { get; set; }
         private int idUser;
         private bool showDate = false;
-        private int anzWordsTitel;
-        private int anzWordsNote;
+        private int titleLength;
+        private int noteLength;
         private string TitleMessage = "";
         private string NotizMessage = "";
         private string TitleMessageColor = "rgb(34 197 94)";
@@ -149,7 +149,7 @@ namespace CyvaTra.Components.Pages
             builder.AddAttribute(72, "style", "margin-bottom: -12px;");
             builder.AddMarkupContent(73, "<p>Titel:</p>\r\n            ");
             builder.OpenElement(74, "p");
-            builder.AddContent(75, anzWordsTitel);
+            builder.AddContent(75, titleLength);
             builder.AddContent(76, " / 70");
             builder.CloseElement();
             builder.CloseElement();
@@ -182,7 +182,7 @@ namespace CyvaTra.Components.Pages
             builder.AddAttribute(96, "style", "margin-bottom: -12px;");
             builder.AddMarkupContent(97, "<p>Notiz:</p>\r\n            ");
             builder.OpenElement(98, "p");
-            builder.AddContent(99, anzWordsNote);
+            builder.AddContent(99, noteLength);
             builder.AddContent(100, " / 500");
             builder.CloseElement();
             builder.CloseElement();
@@ -260,8 +260,8 @@ namespace CyvaTra.Components.Pages
             // With no saved draft the date section starts open only for a note that has a date.
             showDate = Preferences.Get(note.Id.ToString() + "EditNote-local-ShowDate", !string.IsNullOrEmpty(note.Date));
             // Counters come from the fields as shown, drafts included.
-            anzWordsTitel = note.Title.Length;
-            anzWordsNote = note.Notiz.Length;
+            titleLength = note.Title.Length;
+            noteLength = note.Notiz.Length;
         }
         /// <summary>
         /// Runs before OnInitializedAsync, so isMobile is set before the first real render.
@@ -302,7 +302,7 @@ namespace CyvaTra.Components.Pages
         private void CheckTitle(ChangeEventArgs e)
         {
             note.Title = e.Value?.ToString();
-            anzWordsTitel = note.Title.Length;
+            titleLength = note.Title.Length;
             // TrimStart on whitespace-only text yields an empty string, so such titles count as
             // empty.
             if (note.Title.TrimStart() == "")
@@ -325,7 +325,7 @@ namespace CyvaTra.Components.Pages
         private void CheckNotiz(ChangeEventArgs e)
         {
             note.Notiz = e.Value?.ToString();
-            anzWordsNote = note.Notiz.Length;
+            noteLength = note.Notiz.Length;
             if (note.Notiz.TrimStart() == "")
             {
                 NotizMessage = "Notiz darf nicht leer sein";
