@@ -14,8 +14,8 @@ namespace CyvaTra.Components.Layout
     {
         [Inject] private NavigationManager Navigation { get; set; }
         /// <summary>
-        /// navClass, hidden, mt and ifhidden are four views of one open or closed state and are
-        /// always set together in ToogleNav.
+        /// navClass, hidden, mt and showLabels are four views of one open or closed state and are
+        /// always set together in ToggleNav.
         /// </summary>
         private string navClass = "sidebar-close";
         private string hidden = "hidden";
@@ -24,7 +24,7 @@ namespace CyvaTra.Components.Layout
         /// cleared when open.
         /// </summary>
         private string mt = "0.35rem";
-        private bool ifhidden = false;
+        private bool showLabels = false;
         private bool navOpen = false;
         private bool SwitchPreference = false;
 
@@ -47,7 +47,7 @@ namespace CyvaTra.Components.Layout
             builder.AddAttribute(5, "class", "flex flex-row items-center m-0 p-0");
 
             builder.OpenElement(6, "img");
-            builder.AddAttribute(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ToogleNav));
+            builder.AddAttribute(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ToggleNav));
             builder.AddAttribute(8, "class", "cursor-pointer ml-1");
             builder.AddAttribute(9, "style", "margin-top: " + mt);
             builder.AddAttribute(10, "src", "images/jappslogo.svg");
@@ -65,7 +65,7 @@ namespace CyvaTra.Components.Layout
 
             // Expanded branch with labelled links; the collapsed branch uses sequence numbers 42
             // to 65, so the two sets must not overlap.
-            if (ifhidden)
+            if (showLabels)
             {
                 builder.OpenElement(17, "div");
                 builder.AddAttribute(18, "class", "nav-item my-5");
@@ -151,7 +151,7 @@ namespace CyvaTra.Components.Layout
             builder.AddAttribute(67, "class", "flex-grow");
             // The minimum width keeps the click and hover strip usable in the collapsed state.
             builder.AddAttribute(68, "style", "min-width: 55px");
-            builder.AddAttribute(69, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ToogleNav));
+            builder.AddAttribute(69, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ToggleNav));
             builder.AddAttribute(70, "onmouseover", EventCallback.Factory.Create<MouseEventArgs>(this, mouseHover));
             builder.CloseElement();
 
@@ -176,28 +176,28 @@ namespace CyvaTra.Components.Layout
             {
                 // Hover toggles rather than opens, so moving over the strip on an open menu closes
                 // it.
-                ToogleNav();
+                ToggleNav();
             }
         }
 
         /// <summary>
         /// Event callbacks re-render after this returns, so no explicit StateHasChanged is needed.
         /// </summary>
-        private void ToogleNav()
+        private void ToggleNav()
         {
             if (navOpen)
             {
                 navClass = "sidebar-close";
                 hidden = "hidden";
                 mt = "0.35rem";
-                ifhidden = false;
+                showLabels = false;
             }
             else
             {
                 navClass = "sidebar";
                 hidden = "";
                 mt = "";
-                ifhidden = true;
+                showLabels = true;
             }
             // Flipped after the branch so the branch reads the state before the toggle.
             navOpen = !navOpen;
