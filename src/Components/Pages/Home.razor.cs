@@ -33,8 +33,8 @@ public class Home: ComponentBase, IDisposable
     private List<ShortNote> shortNotes;
     private bool loading;
     private bool isConnected;
-    private bool notesTrue;
-    private bool localNotesTrue;
+    private bool noOnlineNotes;
+    private bool noLocalNotes;
     private int id;
     private DotNetObjectReference<KeyboardHandler> _dotNetRef;
 
@@ -119,7 +119,7 @@ public class Home: ComponentBase, IDisposable
                     }
                     builder.CloseElement();
                 }
-                if (notesTrue)
+                if (noOnlineNotes)
                 {
                     builder.AddMarkupContent(28, "<p class=\"p-2 px-4 rounded-sm bg-akzent\">Keine Online Wichtige Notizen</p>");
                 }
@@ -159,7 +159,7 @@ public class Home: ComponentBase, IDisposable
             }
             builder.CloseElement();
         }
-        if (localNotesTrue)
+        if (noLocalNotes)
         {
             builder.AddMarkupContent(36, "<p class=\"p-2 px-4 rounded-sm bg-akzent text-Text-Dunkel\">Keine Lokale Wichtige Notizen</p>");
         }
@@ -477,20 +477,20 @@ public class Home: ComponentBase, IDisposable
             notes = new List<NoteClass> { new NoteClass { Title = "Exception", Note = ex.Message } };
         }
     // The empty-state hints follow the topic that the lists above show; "Alle" shows every note.
-    notesTrue = true;
+    noOnlineNotes = true;
     foreach (var note in notes)
     {
         if (note.Topic == Preferences.Get("Home-Topic", "Wichtig") || Preferences.Get("Home-Topic", "Wichtig") == "Alle")
         {
-            notesTrue = false;
+            noOnlineNotes = false;
         }
     }
-    localNotesTrue = true;
+    noLocalNotes = true;
     foreach (var note in localNotes)
     {
         if (note.Topic == Preferences.Get("Home-Topic", "Wichtig") || Preferences.Get("Home-Topic", "Wichtig") == "Alle")
         {
-            localNotesTrue = false;
+            noLocalNotes = false;
         }
     }
 

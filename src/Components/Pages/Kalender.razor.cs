@@ -30,8 +30,8 @@ namespace CyvaTra.Components.Pages
 		private List<Note> localNotes;
 		private List<ShortNote> shortNotes;
 
-		private bool notesTrue;
-		private bool localNotesTrue;
+		private bool noOnlineNotes;
+		private bool noLocalNotes;
 		private bool showShortNoteInputField = false;
 		private int ShortTitleLength = 0;
 		private string ShortTitle = "";
@@ -218,9 +218,9 @@ namespace CyvaTra.Components.Pages
 				}
 				builder.CloseElement();
 			}
-			// notesTrue and localNotesTrue are set only in SelectDate. Until a day is clicked, the
+			// noOnlineNotes and noLocalNotes are set only in SelectDate. Until a day is clicked, the
 			// "no notes" hints stay hidden even when the selected day is empty.
-			if (notesTrue)
+			if (noOnlineNotes)
 			{
 				builder.AddMarkupContent(146, "<p class=\"p-2 px-4 rounded-sm bg-akzent text-Text-Dunkel w-fit\">Keine Online Wichtige Notizen, am heutigen Tag.</p>");
 			}
@@ -241,7 +241,7 @@ namespace CyvaTra.Components.Pages
 				}
 				builder.CloseElement();
 			}
-			if (localNotesTrue)
+			if (noLocalNotes)
 			{
 				builder.AddMarkupContent(201, "<p class=\"p-2 px-4 rounded-sm bg-akzent text-Text-Dunkel w-fit\">Keine Lokale Wichtige Notizen, am heutigen Tag.</p>");
 			}
@@ -444,7 +444,7 @@ namespace CyvaTra.Components.Pages
 		private void SelectDate(DateTime date)
 		{
 			SelectedDate = date;
-			notesTrue = true;
+			noOnlineNotes = true;
 			if (notes != null)
 			{
 				foreach(var note in notes)
@@ -452,12 +452,12 @@ namespace CyvaTra.Components.Pages
 					var dateOfNote = note.DateTime;
 					if (dateOfNote == SelectedDate)
 					{
-						notesTrue = false;
+						noOnlineNotes = false;
 					}
 				}
 			}
 
-			localNotesTrue = true;
+			noLocalNotes = true;
 			if (localNotes != null)
 			{
 				foreach (var note in localNotes)
@@ -465,7 +465,7 @@ namespace CyvaTra.Components.Pages
 					var dateOfNote = note.DateTime;
 					if (dateOfNote == SelectedDate)
 					{
-						localNotesTrue = false;
+						noLocalNotes = false;
 					}
 				}
 			}
