@@ -54,7 +54,7 @@ namespace CyvaTra.Components.Pages
             set => Preferences.Set("KurzNotiz-Home", value);
         }
 
-        private bool hide = false;
+        private bool deleteDialogOpen = false;
 
         /// <summary>
         /// Default strings must match the format built by ConvertKeyToString and the values written
@@ -75,7 +75,7 @@ namespace CyvaTra.Components.Pages
 
 
         /// <summary>
-        /// Chooses which hotkey slot the next key press fills (1 to 9, see UpdateMessage). It
+        /// Chooses which hotkey slot the next key press fills (1 to 9, see RecordHotkey). It
         /// clears "hk_aktive" while recording, and hk_Active_ChangeState sets it back to true.
         /// </summary>
         private void setActive(int newActive)
@@ -101,7 +101,7 @@ namespace CyvaTra.Components.Pages
         /// </summary>
         private void showDeleteDialog()
         {
-            hide = !hide;
+            deleteDialogOpen = !deleteDialogOpen;
         }
         /// <summary>
         /// Saves the chosen topic at once. A null value from the event becomes a null Thema, and
@@ -122,7 +122,7 @@ namespace CyvaTra.Components.Pages
         {
             // The overlay is rendered before the page so it covers it. A click on the backdrop
             // cancels the dialog.
-            if (hide)
+            if (deleteDialogOpen)
             {
                 builder.OpenElement(0, "div");
                 builder.AddAttribute(1, "class", "fixed w-full h-full top-0 flex justify-center items-center inset-0 bg-black bg-opacity-100 z-50 YesNo");
@@ -265,7 +265,7 @@ namespace CyvaTra.Components.Pages
                 builder.AddContent(101, showHotkeySettings ? "▲" : "▼");
                 builder.CloseElement();
                 builder.CloseElement();
-                // The editor is shown only while expanded. Recorded keys still reach UpdateMessage
+                // The editor is shown only while expanded. Recorded keys still reach RecordHotkey
                 // when it is collapsed, but they change nothing while active is 0.
                 if (showHotkeySettings)
                 {
@@ -438,13 +438,13 @@ namespace CyvaTra.Components.Pages
         {
             if (firstRender)
             {
-                // The handler wraps UpdateMessage, so every key event the script reports goes
+                // The handler wraps RecordHotkey, so every key event the script reports goes
                 // through the recording logic. The reference is kept so Dispose can release it.
-                _dotNetRef = DotNetObjectReference.Create(new KeyboardHandler(UpdateMessage));
+                _dotNetRef = DotNetObjectReference.Create(new KeyboardHandler(RecordHotkey));
                 await JSRuntime.InvokeVoidAsync("keyListener.initialize", _dotNetRef);
             }
             // The order here matches no slot number; only membership matters, because
-            // UpdateMessage uses this list just to test whether a combination is already taken.
+            // RecordHotkey uses this list just to test whether a combination is already taken.
             hotkeys = new List<string>();
             hotkeys.Add(hk_n);
             hotkeys.Add(hk_1);
@@ -483,7 +483,7 @@ namespace CyvaTra.Components.Pages
             hk_6 = Preferences.Get("hk_6", "Ctrl + 6");
             hk_7 = Preferences.Get("hk_7", "Ctrl + 7");
             sh_s = Preferences.Get("sh_s", "Ctrl + x");
-            // Rebuilt here as well because UpdateMessage may run before the next render rebuilds
+            // Rebuilt here as well because RecordHotkey may run before the next render rebuilds
             // the list.
             hotkeys = new List<string>();
             hotkeys.Add(hk_n);
@@ -515,7 +515,7 @@ namespace CyvaTra.Components.Pages
         /// actions never get the same combination through this path. With active at 0, neither
         /// switch matches and nothing is stored.
         /// </summary>
-        private void UpdateMessage(KeyboardEventArgs args)
+        private void RecordHotkey(KeyboardEventArgs args)
         {
             string keyCombination = ConvertKeyToString(args);
             bool isnew = true;

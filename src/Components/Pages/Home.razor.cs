@@ -304,7 +304,7 @@ public class Home: ComponentBase, IDisposable
         public string Key { get; set; } = string.Empty;
     }
 
-    private void UpdateMessage(KeyboardEventArgs args)
+    private void HandleHotkey(KeyboardEventArgs args)
     {
         var keyString = ConvertKeyToString(args);
         if (
@@ -381,7 +381,7 @@ public class Home: ComponentBase, IDisposable
         if (firstRender)
         {
             // DotNetObjectReference erstellen und JS-Funktions-Callback registrieren
-            _dotNetRef = DotNetObjectReference.Create(new KeyboardHandler(UpdateMessage));
+            _dotNetRef = DotNetObjectReference.Create(new KeyboardHandler(HandleHotkey));
             await JSRuntime.InvokeVoidAsync("keyListener.initialize", _dotNetRef);
         }
     }
