@@ -27,7 +27,7 @@ public class SignUp : ComponentBase
 
 
 
-    private class usernameMessagee
+    private class UsernameCheckResponse
     {
         public string? message { get; set; }
     }
@@ -320,7 +320,7 @@ public class SignUp : ComponentBase
             // unchanged.
             if (response.IsSuccessStatusCode)
             {
-                var data = await response.Content.ReadFromJsonAsync<usernameMessagee>();
+                var data = await response.Content.ReadFromJsonAsync<UsernameCheckResponse>();
                 if (data != null && username == usernameInput)
                 {
                     // Only the exact string "true" counts as free; any other message, including
