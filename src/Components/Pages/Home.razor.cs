@@ -436,8 +436,7 @@ public class Home: ComponentBase, IDisposable
                 note.DateTime = dateTime;
             }
             var (r, g, b) = HexToRgb(note.Color);
-            var brightness = CalculateBrightness(r, g, b);
-            note.brightness = brightness;
+            note.brightness = CalculateBrightness(r, g, b);
         }
 
         id = Preferences.Get("id", 0);
@@ -463,8 +462,7 @@ public class Home: ComponentBase, IDisposable
                         note.DateTime = dateTime;
                     }
                     var (r, g, b) = HexToRgb(note.Color);
-                    var brightness = CalculateBrightness(r, g, b);
-                    note.brightness = brightness;
+                    note.brightness = CalculateBrightness(r, g, b);
                 }
             }
             else

@@ -466,8 +466,7 @@ namespace CyvaTra.Components.Pages
                         // Brightness is computed once here, not during render. RenderNoteCard only
                         // reads the stored value.
                         var (r, g, b) = HexToRgb(note.Color);
-                        var bright = CalculateBrightness(r, g, b);
-                        note.brightness = bright;
+                        note.brightness = CalculateBrightness(r, g, b);
                     }
 
 
@@ -507,8 +506,7 @@ namespace CyvaTra.Components.Pages
 
                 }
                 var (r, g, b) = HexToRgb(note.Color);
-                var bright = CalculateBrightness(r, g, b);
-                note.brightness = bright;
+                note.brightness = CalculateBrightness(r, g, b);
             }
 
             // loading is set back to false only after both the server and the local lists are

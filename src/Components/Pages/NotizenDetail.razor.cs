@@ -313,8 +313,7 @@ namespace CyvaTra.Components.Pages
                     var (r, g, b) = HexToRgb(note.Color);
 
                     // Berechne die Helligkeit für jede Farbe
-                    double helligkeit = CalculateBrightness(r, g, b);
-                    note.brightness = helligkeit;
+                    note.brightness = CalculateBrightness(r, g, b);
                 }
                 else
                 {

@@ -275,8 +275,7 @@ namespace CyvaTra.Components.Pages
                 // Brightness is computed once after loading and stored on the note, so rendering
                 // never parses the colour.
                 var (r, g, b) = HexToRgb(note.Color);
-                var brightness = CalculateBrightness(r, g, b);
-                note.brightness = brightness;
+                note.brightness = CalculateBrightness(r, g, b);
             }
             loading = false;
         }
