@@ -69,7 +69,9 @@ public class BrowserSideTests : PageTest
         layout.Find("input[maxlength='100']").Input("Milch");
         layout.WaitForAssertion(() => Assert.Contains("5 / 100", layout.Markup));
         Assert.Equal("button", layout.Find("form button.btn1").GetAttribute("type"));
+        var before = Navigation.History.First();
         await layout.Find("form button.btn1").ClickAsync(new());
+        Assert.NotSame(before, Navigation.History.First());
 
         var shortNote = Assert.Single(await Database.ShortGetNotesAsync());
         Assert.Equal(("Milch", DateTime.Today), (shortNote.Title, shortNote.DateTime));

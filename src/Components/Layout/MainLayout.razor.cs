@@ -202,6 +202,7 @@ namespace CyvaTra.Components.Layout
             // Turning the flag off does not re-render by itself; the overlay stays until something
             // else triggers a render.
             Preferences.Set("shortNotesShow", false);
+            Navigation.Refresh(true);
         }
         private void OnInputShortNote(ChangeEventArgs e)
         {
